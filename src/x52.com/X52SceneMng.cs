@@ -4,22 +4,6 @@ using IxteTra;
 
 namespace x52mobile
 {
-	public interface ISceneActorPresentCtrl
-	{
-		IX52Actor 		GetX52Actor(string name);
-		bool 			IsActorPresentInScene(string name);
-	}
-
-	public interface ISceneObjectCtrl
-	{
-		void SetSceneObjActive(string obj_name, bool active);
-		void SetSceneObjPosition(string obj_name, Vector3 pos);
-		Vector3 GetSceneObjPosition(string obj_name);
-
-		void SetSceneObjRotation(string obj_name, Vector3 rot);
-		Vector3 GetSceneObjRotation(string obj_name);
-	}
-
 	public class EmptySceneMng : MonoBehaviour, ISceneActorPresentCtrl, ISceneObjectCtrl
 	{
 		protected bool 									mEntered = false;
@@ -252,6 +236,7 @@ namespace x52mobile
 		public void SetUnityMessageSender(ISendUnityMessage sender)
 		{
 			mDressCtrl.SetUnityMessageSender(sender);
+			mActionCtrl.SetUnityMessageSender(sender);
 		}
 
 		public void SetBodyPartGroup(string actor_name, int group_id, string[,] bpt_bundles)

@@ -48,6 +48,7 @@ namespace x52mobile
 			{}
 			else
 			{
+				mStaticObjTasks.Add(obj_task);
 				mResourceLoader.StartLoadingAssetBundle(bundle_name);
 			}
 

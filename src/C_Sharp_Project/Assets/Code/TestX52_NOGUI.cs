@@ -85,7 +85,7 @@ public class TestX52_NOGUI : MonoBehaviour
 				string[] ls = l0.Split(' ');
 				l0 = GetURLPrefix() + ls[0];
 				
-				string base_path = CommonTools.GetFolder(l0);
+				string base_path = IxteTra.ResourceMngTools.GetFilePath(l0);
 				
 				BptTask bt = null;
 				foreach(BptTask _bt in bpt_tasks)
@@ -239,7 +239,7 @@ public class TestX52_NOGUI : MonoBehaviour
 							{
 								string _bundle = bt.mBptBundles[i];
 								string bpt_path = _bundle.Replace('\\', '/');
-								string bpt_name = CommonTools.GetFileName(bpt_path, false);
+								string bpt_name = IxteTra.ResourceMngTools.GetFileName(bpt_path, false);
 								
 								string bb = bpt_name + ";" + bpt_path;
 								bb = bb.Replace('\\', '/');
@@ -251,7 +251,7 @@ public class TestX52_NOGUI : MonoBehaviour
 						else if(bt.mBptBundles.Count == 1)
 						{
 							string bpt_path = bt.mBptBundles[0].Replace('\\', '/');
-							string bpt_name = CommonTools.GetFileName(bpt_path, false);
+							string bpt_name = IxteTra.ResourceMngTools.GetFileName(bpt_path, false);
 							
 							string bb = bpt_name + ";" + bpt_path;
 							bb = bb.Replace('\\', '/');
@@ -274,7 +274,7 @@ public class TestX52_NOGUI : MonoBehaviour
 				
 				int index = Random.Range(0, mAllLnks.Length);
 				string spe_path = "file:///" + mAllLnks[index].Replace('\\', '/');
-				string spe_name = CommonTools.GetFileName(spe_path, false);
+				string spe_name = IxteTra.ResourceMngTools.GetFileName(spe_path, false);
 				string type_str = spe_name.Substring(2, 2);
 				int type_i = (int.Parse(type_str) - 10);
 				

@@ -544,7 +544,7 @@ namespace IxteTra
 
         protected virtual void _UpdateBPTSkeleton(BodyPartImpl bpt, Transform root_trans)
         {
-            List<BodyPartChr> bpt_chrs = BodyPartMngTools.GetAllBPTChrs(bpt, false);
+            List<BodyPartChr> bpt_chrs = new List<BodyPartChr>(BodyPartMngTools.GetAllBPTChrs(bpt, false));
             foreach (BodyPartChr chr in bpt_chrs)
             {
                 SkinnedMeshRenderer[] all_smrs = BodyPartMngTools.FindSubObjectsRenderer(chr.mGameObj);

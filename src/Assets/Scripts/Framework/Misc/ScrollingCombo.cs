@@ -418,7 +418,7 @@ namespace x52mobile
             {
 				actorCtrl.SetUnityMessageSender(this);
                 float interpTime = float.Parse(param_strs[3]);
-                ActionPlayType apt = param_strs[4] == "true" ? ActionPlayType.LOOP : ActionPlayType.ONCE;
+                ActionPlayType apt = param_strs[4] == "true" ? ActionPlayType.Loop : ActionPlayType.StopAfterLastFrame;
                 actorCtrl.SetActorAction(param_strs[0], param_strs[1], param_strs[2],interpTime,apt);
             }
             else
@@ -653,6 +653,7 @@ namespace x52mobile
 
 		public void LockFrameRate(string param)
 		{
+			mSceneLogic.FPSLimit = int.Parse(param);
 		}
 
 		//背景图显示到主摄像机背景层

@@ -54,7 +54,7 @@ namespace x52mobile
             {
                 mIsEnterRoom = false;
 
-                mDressCtrl.SetActive(false, null, this);
+                mDressCtrl.SetActive(false, ResourceLoaderObj.GetComponent<DefaultResLoader>().GetResourceLoader(), this);
             }
         }
 
