@@ -33,9 +33,9 @@ namespace x52mobile
         private void Start()
         {
             X52ActorFigMng.Initialize();
-            mDressRoomMng = DressRoomObjs.GetComponentInChildren<DressRoomMng>();
+            mDressRoomMng = DressRoomObjs.GetComponentsInChildren<DressRoomMng>(true)[0];
             mMainShowRoom = MainSceneObjs.GetComponentInChildren<MainShowRoom>();
-            mEmptyScene = EmptySceneObjs.GetComponentInChildren<EmptySceneMng>();
+            mEmptyScene = EmptySceneObjs.GetComponentsInChildren<EmptySceneMng>(true)[0];
             mDefResLoader = DefResLoaderObj.GetComponent<DefaultResLoader>();
             mResLoader = mDefResLoader.GetResourceLoader();
         }

@@ -21,14 +21,6 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
-        }
-
         internal GameObject(string name, bool unused)
         {
             this.name = name;
@@ -60,12 +52,6 @@ namespace UnityEngine
         internal bool IsLive
         {
             get { return !m_Destroyed && !m_Deferred && activeInHierarchy; }
-        }
-
-        public bool active
-        {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
         }
 
         public void SetActive(bool value)
@@ -118,12 +104,6 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component
         {
             return (T)AddComponent(typeof(T));
-        }
-
-        public Component AddComponent(string className)
-        {
-            Type t = Host.FindType(className);
-            return t != null ? AddComponent(t) : null;
         }
 
         internal Component AddComponentSilently(Type type)

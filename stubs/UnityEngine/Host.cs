@@ -262,21 +262,6 @@ namespace UnityEngine
             s_Coroutines.RemoveAll(c => c.m_Owner == (object)owner && (method == null || c.m_Method == method));
         }
 
-        internal static Type FindType(string className)
-        {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                foreach (Type t in a.GetTypes())
-                {
-                    if (t.Name == className || t.FullName == className)
-                    {
-                        return t;
-                    }
-                }
-            }
-            return null;
-        }
-
         // A behaviour's method of that name, private and inherited ones too, with at most one parameter.
         internal static MethodInfo FindMethod(Type type, string name, int maxParams)
         {
@@ -379,10 +364,14 @@ namespace UnityEngine
         public static void LogError(object message) { Write(LogType.Error, message, ""); }
         public static void LogException(Exception e)
         {
-            // The script frames only: the trace stops where the player loop's reflective call begins.
+            // The script frames only: the trace stops where the player loop's call into the script begins.
             string trace = e.StackTrace ?? "";
-            int cut = trace.IndexOf("   at System.Reflection.", StringComparison.Ordinal);
-            Write(LogType.Exception, e.GetType().Name + ": " + e.Message, (cut >= 0 ? trace.Substring(0, cut) : trace).TrimEnd());
+            foreach (string loop in new string[] { "   at InvokeStub_", "   at System.Reflection.", "   at UnityEngine.Coroutine.Step" })
+            {
+                int cut = trace.IndexOf(loop, StringComparison.Ordinal);
+                trace = cut >= 0 ? trace.Substring(0, cut) : trace;
+            }
+            Write(LogType.Exception, e.GetType().Name + ": " + e.Message, trace.TrimEnd());
         }
 
 

@@ -49,20 +49,16 @@ namespace UnityEngine
             return StartCoroutine(routine, null);
         }
 
+        // Only a routine started by name can be stopped by name (StopCoroutine(string)), as in Unity.
         public Coroutine StartCoroutine(string methodName)
         {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            System.Reflection.MethodInfo m = Host.FindMethod(GetType(), methodName, value != null ? 1 : 0);
+            System.Reflection.MethodInfo m = Host.FindMethod(GetType(), methodName, 0);
             if (m == null)
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            return StartCoroutine(m.Invoke(this, value != null ? new object[] { value } : null) as IEnumerator, methodName);
+            return StartCoroutine(m.Invoke(this, null) as IEnumerator, methodName);
         }
 
         Coroutine StartCoroutine(IEnumerator routine, string methodName)
@@ -93,12 +89,6 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             return (ScriptableObject)Activator.CreateInstance(type, true);
-        }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            Type t = Host.FindType(className);
-            return t != null ? CreateInstance(t) : null;
         }
 
         public static T CreateInstance<T>() where T : ScriptableObject

@@ -149,8 +149,7 @@ namespace UnityEngine
         // Copy of a non-scene object (material, mesh, texture...): fields copied, collections cloned.
         internal virtual Object CloneAsset()
         {
-            Object copy = (Object)MemberwiseClone();
-            return copy;
+            return (Object)MemberwiseClone();
         }
 
         // Copies one serialized value: references inside the copied tree go to the copies, collections and serializable classes are copied.

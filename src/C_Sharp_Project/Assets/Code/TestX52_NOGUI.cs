@@ -46,9 +46,10 @@ public class TestX52_NOGUI : MonoBehaviour
 
 		private bool isfirst = true;
         
+		public string URLPrefix = "http://203.0.113.10/resources_u3d412/0/";
 		private string GetURLPrefix()
 		{
-			string url_prex = "http://203.0.113.10/resources_u3d412/0/";
+			string url_prex = URLPrefix;
 			return url_prex;
 		}
         
