@@ -59,7 +59,7 @@ namespace IxteTra
             }
 
             int id = -1;
-            Int32.TryParse(si, out id);
+            id = Int32.TryParse(si, out id) ? id : -1;
 
             return id;
         }

@@ -100,9 +100,15 @@ namespace UnityEngine
             get { return m_States.Find(s => s.name == name); }
         }
 
+        // Under another name the state gets its own copy of the clip, named so, as in Unity.
         public void AddClip(AnimationClip clip, string newName)
         {
             RemoveClip(newName);
+            if (clip != null && clip.name != newName)
+            {
+                clip = (AnimationClip)Instantiate(clip);
+                clip.name = newName;
+            }
             AnimationState s = new AnimationState(clip, newName);
             s.wrapMode = clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : wrapMode;
             m_States.Add(s);

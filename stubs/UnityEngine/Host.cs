@@ -221,6 +221,14 @@ namespace UnityEngine
                     }
                 }
             }
+            // then the player tears the scene down: OnDisable and OnDestroy
+            foreach (GameObject go in SceneObjects())
+            {
+                if (!go.m_Destroyed && go.transform.parent == null)
+                {
+                    go.DestroyNow(true);
+                }
+            }
         }
 
         internal static void Register(GameObject go)

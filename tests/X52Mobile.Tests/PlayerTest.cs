@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +17,9 @@ namespace X52Mobile.Tests
 
         protected PlayerTest()
         {
+            // a test starts as a new run of the program: its static loader and default resource table anew
+            typeof(IxteTra.MidLayerTools).GetField("sResLoader", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(x52mobile.X52DefaultResInfos).GetField("sIns", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Host.Reset();
             Host.Out = Log;
             Application.dataPath = X52Scenes.FindDataPath();

@@ -143,7 +143,7 @@ namespace IxteTra
 				itemInfo.SetAttribute("Path", item.mPath);
 				itemInfo.SetAttribute("Type", item.mType);
 
-				foreach (MatInfo mat in item.mMats)
+				foreach (MatInfo mat in item.mMats ?? new MatInfo[0])
 				{
 					XmlElement matInfo = doc.CreateElement("MatInfo");
 					itemInfo.AppendChild(matInfo);
