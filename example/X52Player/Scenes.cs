@@ -103,6 +103,11 @@ public static class X52Scenes
         bg.BackImage1 = new Texture2D(4, 4);
         bgObj.AddComponent<MobileWebCamera>();
 
+        // the monitor's frame rate comes before the scene logic's, which LockFrameRate sets
+        GameObject monitorObj = NewObject("ResourceMonitor", null);
+        ResourceMonitor monitor = monitorObj.AddComponent<ResourceMonitor>();
+        monitor.DebugText = monitorObj.AddComponent<GUIText>();
+
         // scene logic
         GameObject logicObj = NewObject("SceneLogicController", null);
         SceneLogicController logic = logicObj.AddComponent<SceneLogicController>();
@@ -115,10 +120,6 @@ public static class X52Scenes
 
         NewObject("SetActorPoseRole", null).AddComponent<SetActorPoseRole>();
         NewObject("SetActorPosePet", null).AddComponent<SetActorPosePet>();
-
-        GameObject monitorObj = NewObject("ResourceMonitor", null);
-        ResourceMonitor monitor = monitorObj.AddComponent<ResourceMonitor>();
-        monitor.DebugText = monitorObj.AddComponent<GUIText>();
 
         // the native side's entry point
         MsgDispatcher dispatcher = NewObject("MsgDispatcher", null).AddComponent<MsgDispatcher>();

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Resources (host engine, not rebuilt): loads the asset files under
-// <Application.dataPath>/Resources (names matched ignoring case, as Unity does) and keeps them per file.
+// <Application.dataPath>/Resources (names matched ignoring case, as Unity does) and keeps them per file (UnloadUnusedAssets lets go of those nothing references).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,10 +11,12 @@ namespace UnityEngine
         private static readonly string[] sTextExts = { ".txt", ".xml", ".bytes" };
         private static readonly string[] sExts = { ".txt", ".xml", ".bytes", ".prefab", ".mat", ".anim", ".shader", ".asset" };
         private static readonly Dictionary<string, Object> sCache = new Dictionary<string, Object>();
+        // Assets let go by UnloadUnusedAssets: kept only while something still references them.
+        private static readonly Dictionary<string, WeakReference<Object>> sUnused = new Dictionary<string, WeakReference<Object>>();
 
         static Resources()
         {
-            Host.Resetting += () => sCache.Clear();
+            Host.Resetting += () => { sCache.Clear(); sUnused.Clear(); };
         }
 
         public static Object Load(string path)
@@ -73,6 +75,11 @@ namespace UnityEngine
 
         public static AsyncOperation UnloadUnusedAssets()
         {
+            foreach (KeyValuePair<string, Object> kv in sCache)
+            {
+                sUnused[kv.Key] = new WeakReference<Object>(kv.Value);
+            }
+            sCache.Clear();
             return new AsyncOperation();
         }
 
@@ -91,8 +98,10 @@ namespace UnityEngine
         private static Object LoadFile(string file)
         {
             Object o;
-            if (sCache.TryGetValue(file, out o) && o != null)
+            WeakReference<Object> unused;
+            if ((sCache.TryGetValue(file, out o) || sUnused.TryGetValue(file, out unused) && unused.TryGetTarget(out o)) && o != null)
             {
+                sCache[file] = o;
                 return o;
             }
             string ext = Path.GetExtension(file).ToLowerInvariant();

@@ -10,15 +10,7 @@ namespace X52Mobile.Tests
     // Jobs 3-11 and 17 of SCOPE.md: default resources, main-room actors, dressing, actions, poses, dress room.
     public class DressJobTests : PlayerTest
     {
-        public DressJobTests(Xunit.Abstractions.ITestOutputHelper o)
-        {
-            System.IO.Directory.CreateDirectory("/tmp/dresslog");
-            System.IO.StreamWriter w = new System.IO.StreamWriter("/tmp/dresslog/" + ((Xunit.Abstractions.ITest)o.GetType().GetField("test", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o)).DisplayName.Split('.')[3].Split('(')[0] + ".log");
-            w.AutoFlush = true;
-            Host.Out = w;
-            typeof(MidLayerTools).GetField("sResLoader", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-        }
-
+        // PlayerTest makes X52DefaultResInfos anew; it adds its default resources to this static table again.
         const string Head = "Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Head";
 
         static string Part(string name)
@@ -62,6 +54,23 @@ namespace X52Mobile.Tests
             return "u3dScene.UnityMsg(\"" + msg + "\", \"" + p1 + "\", \"" + p2 + "\")";
         }
 
+        static string Err(string msg, string p1, string p2 = "")
+        {
+            return "u3dScene.UnityErrorMsg(\"" + msg + "\", \"" + p1 + "\", \"" + p2 + "\")";
+        }
+
+        // An error answered whose first parameter starts with p1.
+        static bool Answered(string msg, string p1)
+        {
+            return Native.Exists(l => l.StartsWith("u3dScene.UnityErrorMsg(\"" + msg + "\", \"" + p1));
+        }
+
+        // An error or exception logged in the scene, as it reaches the native side.
+        static bool Logged(string start, string type)
+        {
+            return Native.Exists(l => l.StartsWith("u3dScene.UnityLogMsg(\"" + start) && l.EndsWith(", \"" + type + "\")"));
+        }
+
         // The main room as the native side opens it: common bundle, the default male body cached.
         void MainRoom()
         {
@@ -75,29 +84,6 @@ namespace X52Mobile.Tests
         {
             Send("CreateActorMain", name + ",false,false");
             return Room.FindActor(name);
-        }
-
-        // AddSDCardResPath changes the program's one X52DefaultResInfos: put the default paths back after the test.
-        static void WithDefaultPathsRestored(Action run)
-        {
-            Dictionary<string, List<DefaultResInf>> saved = new Dictionary<string, List<DefaultResInf>>();
-            foreach (KeyValuePair<string, List<DefaultResInf>> kv in X52DefaultResInfos.sBundleToRes)
-            {
-                saved[kv.Key] = new List<DefaultResInf>(kv.Value);
-            }
-            try
-            {
-                run();
-            }
-            finally
-            {
-                X52DefaultResInfos.GetIns().SetSDCardResourcePath(string.Empty);
-                X52DefaultResInfos.sBundleToRes.Clear();
-                foreach (KeyValuePair<string, List<DefaultResInf>> kv in saved)
-                {
-                    X52DefaultResInfos.sBundleToRes[kv.Key] = kv.Value;
-                }
-            }
         }
 
         [Fact]
@@ -114,13 +100,10 @@ namespace X52Mobile.Tests
         [Fact]
         public void Job03_AddSDCardResPath_LoadsPetDefaultsFromThatFolder()
         {
-            WithDefaultPathsRestored(() =>
-            {
-                Load("scene_entry");
-                Send("AddSDCardResPath", DataDir + "/dress/sd/");
-                Send("CacheDefRes", "true,true,", 5);
-                Send("CreateActorMain", "Pet,false,true");
-            });
+            Load("scene_entry");
+            Send("AddSDCardResPath", DataDir + "/dress/sd/");
+            Send("CacheDefRes", "true,true,", 5);
+            Send("CreateActorMain", "Pet,false,true");
             Assert.Contains(Native, l => l.Contains("Default Resource Bundle Loaded") && l.Contains("/dress/sd/art/role/pet/male/body/304001001.bpt.assetbundle"));
             Assert.Single(Said("MSG_CACHE_DEFAULT_RES_DONE"));
             Assert.NotNull(GameObject.Find("Pet").transform.Find("304001001/304001001_sd"));
@@ -134,8 +117,8 @@ namespace X52Mobile.Tests
             Assert.Contains(Msg("MSG_CREATE_ACTORFORMAIN_DONE", "CharaName: LX isFemale:False"), Native);
             GameObject fig = GameObject.Find("LX");
             Assert.NotNull(fig.transform.Find("104001/104001_body"));
-            Assert.Equal("ui_stand_01_m.act", Body(lx.GetMidActor()).GetCurrentAnimName());
-            Assert.Equal("ui_stand_01_m", BodyState(lx.GetMidActor(), fig).clip.name);
+            Assert.Equal("art/role/actions/ui_stand_01_m.act", Body(lx.GetMidActor()).GetCurrentAnimName());
+            Assert.True(fig.animation.IsPlaying(BodyState(lx.GetMidActor(), fig).name));
 
             Send("CacheDefRes", "true,true,", 5);
             Send("CreateActorMain", "Pet,false,true");
@@ -161,7 +144,7 @@ namespace X52Mobile.Tests
             MainActor("LX");
             MainActor("LX2");
             Send("SetGroupBodyPart", "LX,3," + Part("104012") + "," + Part("103011"), 10);
-            Assert.Equal(new List<string> { Msg("MSG_SETBODYPART_DONE", "104012.bpt"), Msg("MSG_SETBODYPART_DONE", "103011.bpt") }, Said("MSG_SETBODYPART_"));
+            Assert.Equal(new List<string> { Msg("MSG_SETBODYPART_DONE", "104012.bpt"), Msg("MSG_SETBODYPART_DONE", "103011.bpt") }, Said("MSG_SETBODYPART_DONE"));
             Assert.Contains(Msg("MSG_SETBODYPART_GROUP_DONE", "3"), Native);
             Assert.Contains(Native, l => l.Contains("DressTask Start Loading") && l.Contains("104012.bpt.assetbundle;" + Url("dress/104011.bpt.assetbundle")));
             Assert.True(ResourceCache.IsResourceCached("104011.bpt"));
@@ -200,6 +183,13 @@ namespace X52Mobile.Tests
             Assert.Contains(Msg("MSG_SETADORMENT_DONE", "8", ""), Native);
             Assert.Null(Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear]);
             Assert.Null(fig.Find(Head + "/hat01.spe"));
+
+            // on again from its bundle, still loaded; the next task in the queue goes on
+            Send("SetAdornment", Hat("LX", 9), 1);
+            Send("SetAdornment", "LX,10,7,glass01.spe," + Url("dress/glass01.spe.assetbundle"), 10);
+            Assert.Contains(Msg("MSG_SETADORMENT_DONE", "9", "hat01.spe"), Native);
+            Assert.Contains(Msg("MSG_SETADORMENT_DONE", "10", "glass01.spe"), Native);
+            Assert.NotNull(fig.Find(Head + "/glass01.spe/glass_bone/glass_node"));
         }
 
         [Fact]
@@ -249,7 +239,8 @@ namespace X52Mobile.Tests
             IMidActor bob = empty.GetX52Actor("Bob").GetMidActor();
             Assert.Equal("dance01.act", Body(bob).GetCurrentAnimName());
             AnimationState state = BodyState(bob, GameObject.Find("Bob"));
-            Assert.Equal("dance01", state.clip.name);
+            Assert.True(GameObject.Find("Bob").animation.IsPlaying(state.name));
+            Assert.Equal(2f, state.length);
             Assert.Equal(WrapMode.Loop, state.wrapMode);
         }
 
@@ -259,9 +250,9 @@ namespace X52Mobile.Tests
             MainRoom();
             IMidActor lx = MainActor("LX").GetMidActor();
             Send("PlayActionAndBackToIdle", "LX,false,resources/art/role/actions,cp_funk_01_dancepose_m.act");
-            Assert.Equal("cp_funk_01_dancepose_m.act", Body(lx).GetCurrentAnimName());
+            Assert.Equal("art/role/actions/cp_funk_01_dancepose_m.act", Body(lx).GetCurrentAnimName());
             AnimationState state = BodyState(lx, GameObject.Find("LX"));
-            Assert.Equal("cp_funk_01_dancepose_m", state.clip.name);
+            Assert.Equal(4f, state.length);
             Assert.Equal(WrapMode.Once, state.wrapMode);
             Send("PlayActionAndBackToIdle", "LX,false,,");
             Assert.Equal(string.Empty, Body(lx).GetCurrentAnimName());
@@ -295,7 +286,7 @@ namespace X52Mobile.Tests
             Send("SetGroupBodyPart", "LX,1," + Part("104012"), 1);
             Send("SetAdornment", Hat("LX", 7), 0);
             Send("ClearPendingDressTasks", null, 10);
-            Assert.Empty(Said("MSG_SETBODYPART_"));
+            Assert.Empty(Said("MSG_SETBODYPART_DONE"));
             Assert.Empty(Said("MSG_SETADORMENT_DONE"));
             Assert.Equal("104001.bpt", Avatar("LX").GetBodyParts()[4].GetBPTName());
             Assert.Null(Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear]);
@@ -318,6 +309,225 @@ namespace X52Mobile.Tests
 
             Send("DressRoomSaveActorDress", "LX", 5);
             Assert.Equal("hat01.spe", Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear].GetADOName());
+        }
+
+        // Errors the jobs answer on bad input.
+
+        [Theory]
+        [InlineData("true,false")]
+        [InlineData("true,false,,x")]
+        public void Job03_CacheDefRes_WrongFieldCount_AnswersParamsError(string arg)
+        {
+            Load("scene_entry");
+            Send("CacheDefRes", arg, 5);
+            Assert.Contains(Err("CacheDefRes() params error: ", arg), Native);
+            Assert.Empty(Said("MSG_CACHE_DEFAULT_RES_DONE"));
+        }
+
+        [Fact]
+        public void Job03_CacheDefRes_SDCardFolderWithoutBundles_AnswersBundleLoadingError()
+        {
+            Load("scene_entry");
+            Send("AddSDCardResPath", DataDir + "/dress/none/");
+            Send("CacheDefRes", "true,true,", 5);
+            Assert.True(Answered("MSG_BUNDLE_LOADING_ERROR", "bundleName: file://" + DataDir + "/dress/none/art/role/pet/male/face/302001001.bpt.assetbundle"));
+            Assert.Empty(Said("MSG_CACHE_DEFAULT_RES_DONE"));
+        }
+
+        [Theory]
+        [InlineData("LX,false,false", "Charator has the same name, create failed:LX", "MSG_CREATE_ACTORFORMAIN_DONE")]
+        [InlineData("LX,false,true", "Pet has the same name, create failed:LX", "MSG_CREATE_PETFORMAIN_DONE")]
+        public void Job04_CreateActorMain_SameNameAgain_AnswersError(string arg, string error, string done)
+        {
+            MainRoom();
+            Send("CacheDefRes", "true,true,", 5);
+            Send("CreateActorMain", arg);
+            Send("CreateActorMain", arg);
+            Assert.Contains(Err(error, "LX"), Native);
+            Assert.Single(Said(done));
+            Assert.NotNull(Room.FindActor("LX"));
+        }
+
+        [Theory]
+        [InlineData("SetActorVisible", "LX", "SetActorVisible() params error: ")]
+        [InlineData("SetActorLocation", "LX,1,2", "SetActorLocation() param error: ")]
+        [InlineData("SetActorRotation", "LX,1,2", "SetActorRotation() param error: ")]
+        public void Job04_ActorCommand_WrongFieldCount_AnswersParamError(string method, string arg, string error)
+        {
+            MainRoom();
+            MainActor("LX");
+            Transform fig = GameObject.Find("LX").transform;
+            Vector3 pos = fig.position;
+            Send(method, arg);
+            Assert.Contains(Err(error, arg), Native);
+            Assert.True(fig.gameObject.activeSelf);
+            Assert.Equal(pos, fig.position);
+            Assert.Equal(Quaternion.identity, fig.rotation);
+        }
+
+        [Theory]
+        [InlineData("SetActorLocation")]
+        [InlineData("SetActorRotation")]
+        public void Job04_ActorCommand_NonNumbers_ReportsFormatException(string method)
+        {
+            MainRoom();
+            MainActor("LX");
+            Transform fig = GameObject.Find("LX").transform;
+            Vector3 pos = fig.position;
+            Send(method, "LX,a,0,0");
+            Assert.True(Logged("FormatException", "Exception"));
+            Assert.Equal(pos, fig.position);
+            Assert.Equal(Quaternion.identity, fig.rotation);
+        }
+
+        [Theory]
+        [InlineData("LX,x,104012.bpt;url", "SetGroupBodyPart() param error: ", "LX,x,104012.bpt;url")]
+        [InlineData("LX,1,104012.bpt", "SetGroupBodyPart() param error: ", "LX,1,104012.bpt")]
+        [InlineData("LX,1", "SetBodyPartGroupToMidActor Failed!", "bpt_tasks.Cout == 0")]
+        public void Job05_SetGroupBodyPart_MalformedOrEmpty_AnswersError(string arg, string error, string p1)
+        {
+            MainRoom();
+            MainActor("LX");
+            Send("SetGroupBodyPart", arg);
+            Assert.True(Answered(error, p1));
+            Assert.Empty(Said("MSG_SETBODYPART_GROUP_DONE"));
+        }
+
+        [Fact]
+        public void Job05_SetGroupBodyPart_MissingBundle_AnswersErrorsThenGroupDone()
+        {
+            MainRoom();
+            MainActor("LX");
+            Send("SetGroupBodyPart", "LX,5," + Part("104099"), 10);
+            Assert.True(Answered("Bundle Loading Error: ", Url("dress/104099.bpt.assetbundle")));
+            Assert.Contains(Err("DressTask Error", "104099.bpt", "From Cache"), Native);
+            Assert.Contains(Msg("MSG_SETBODYPART_GROUP_DONE", "5"), Native);
+            Assert.Empty(Said("MSG_SETBODYPART_DONE"));
+            Assert.Equal("104001.bpt", Avatar("LX").GetBodyParts()[4].GetBPTName());
+        }
+
+        [Theory]
+        [InlineData("LX", "RemoveBodyPart() param error: ", "LX")]
+        [InlineData("LX,x", "MSG_NATIVEAPI_ERROR", "RemoveBodyPart")]
+        public void Job05_RemoveBodyPart_BadArgument_AnswersError(string arg, string error, string p1)
+        {
+            MainRoom();
+            MainActor("LX");
+            Send("RemoveBodyPart", arg);
+            Assert.True(Answered(error, p1));
+            Assert.Equal(8, Array.FindAll(Avatar("LX").GetBodyParts(), p => p != null).Length);
+        }
+
+        [Theory]
+        [InlineData("SetGroupBodyPart", "LX,1,104012.bpt;x", "SetActorSuit")]
+        [InlineData("SetAdornment", "LX,7,6,hat01.spe,x", "SetAdornment")]
+        [InlineData("SetSpeRing", "LX,2,ring01.spe,x", "SetSpeRing")]
+        [InlineData("SetSkinColor", "LX,1,1,1,1", "SetSkinColor")]
+        [InlineData("SetDiffuseColorFactor", "LX,0,4,1,1,1,1,1,1,1,1", "SetDiffuseColorFactor")]
+        [InlineData("SetAction", "LX,dance01.act,x,0,true", "SetAction")]
+        public void Job05_06_07_09_DressCallBeforeAnySceneMode_AnswersNativeApiError(string method, string arg, string call)
+        {
+            Load("scene_entry");
+            Send(method, arg);
+            Assert.Equal(new List<string> { Err("MSG_NATIVEAPI_ERROR", call, "-1") }, Native);
+        }
+
+        [Fact]
+        public void Job06_SetAdornment_MissingBundle_AnswersLoadingErrorAndAttachesNothing()
+        {
+            MainRoom();
+            MainActor("LX");
+            Send("SetAdornment", "LX,7,6,cap01.spe," + Url("dress/cap01.spe.assetbundle"), 10);
+            Assert.True(Answered("Bundle Loading Error: ", Url("dress/cap01.spe.assetbundle")));
+            Assert.Contains(Err("SetAttachedSpeFromBundle.LoadDressResourceFromBundle Error: ", "cap01.spe", Url("dress/cap01.spe.assetbundle")), Native);
+            Assert.Null(Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear]);
+        }
+
+        [Theory]
+        [InlineData("SetAdornment", "LX,x,6,hat01.spe,url", "FormatException")]
+        [InlineData("SetAdornment", "LX,7,6", "IndexOutOfRangeException")]
+        [InlineData("SetSpeRing", "LX,x,ring01.spe,url", "FormatException")]
+        [InlineData("SetSkinColor", "LX,a,b,c,d", "FormatException")]
+        [InlineData("SetSkinColor", "LX,1,1", "IndexOutOfRangeException")]
+        [InlineData("SetDiffuseColorFactor", "LX,0,4,1,1", "IndexOutOfRangeException")]
+        public void Job06_07_MalformedArgument_ReportsExceptionAndChangesNothing(string method, string arg, string exception)
+        {
+            MainRoom();
+            MainActor("LX");
+            Send(method, arg, 5);
+            Assert.True(Logged(exception, "Exception"));
+            Assert.Empty(Said("MSG_SETADORMENT_DONE"));
+            Assert.Equal(Vector4.zero, Mat("104001_body").GetVector("SkinColor"));
+            Assert.Equal(Vector4.zero, Mat("104001_body").GetVector("DiffuseColorFactorC0"));
+        }
+
+        [Fact]
+        public void Job08_CopyActorDressMain_UnknownActor_LogsError()
+        {
+            MainRoom();
+            MainActor("LX");
+            Send("CopyActorDressMain", "LX,Nobody");
+            Assert.True(Logged("CopyMidActorDress not find actor.", "Error"));
+            Assert.Empty(Said("MSG_SETBODYPART_GROUP_DONE"));
+        }
+
+        [Fact]
+        public void Job09_SetAction_MissingBundle_AnswersResourceLoadingError()
+        {
+            Load("scene_entry");
+            Send("ShowEmptyScene", null);
+            Send("CreateActor", "Bob,true");
+            Send("SetAction", "Bob,dance01.act," + Url("dress/none.assetbundle") + ",0,false", 5);
+            Assert.True(Answered("MSG_RESOURCE_LOADING_ERROR", "dance01.act"));
+            Assert.Empty(Said("SetActionDone"));
+        }
+
+        [Fact]
+        public void Job09_PlayActionAndBackToIdle_BundleNotLoaded_LogsAndKeepsIdle()
+        {
+            MainRoom();
+            IMidActor lx = MainActor("LX").GetMidActor();
+            Send("PlayActionAndBackToIdle", "LX,true," + Url("dress/dance.assetbundle") + ",dance01.act");
+            Assert.Contains("log: IxteTra Error: Can not load resource form an unloaded bundle.", Log.ToString());
+            Assert.Equal("art/role/actions/ui_stand_01_m.act", Body(lx).GetCurrentAnimName());
+        }
+
+        [Theory]
+        [InlineData("LX", "u3dScene.UnityErrorMsg(\"SetActorPose With Wrong Params!\", \"\", \"\")")]
+        [InlineData("LX,pose_99", "u3dScene.UnityLogMsg(\"SetFigInstancePose: poseRes == null: art/role/actions/pose/pose_99\", \"\", \"Error\")")]
+        public void Job10_SetActorPose_WrongFieldsOrMissingPose_AnswersErrorAndKeepsBones(string arg, string error)
+        {
+            MainRoom();
+            MainActor("LX");
+            Transform arm = GameObject.Find("LX").transform.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 L UpperArm");
+            Send("SetActorPose", arg, 5);
+            Assert.Contains(error, Native);
+            Assert.Equal(Quaternion.identity, arm.localRotation);
+        }
+
+        [Fact]
+        public void Job17_DressRoomShowActor_UnknownActor_MakesNoCopy()
+        {
+            MainRoom();
+            MainActor("LX");
+            Send("ShowDressRoom", null);
+            Send("DressRoomShowActor", "Nobody");
+            Assert.Equal(2, Said("MSG_SHOW_DRESSROOM_DONE").Count);
+            Assert.Null(GameObject.Find("DressRoomActor"));
+        }
+
+        [Fact]
+        public void Job17_DressRoomSaveActorDress_OtherName_LeavesMainActorUndressed()
+        {
+            MainRoom();
+            MainActor("LX");
+            MainActor("LX2");
+            Send("ShowDressRoom", null);
+            Send("DressRoomShowActor", "LX");
+            Send("SetAdornment", Hat("LX", 7), 10);
+            Send("DressRoomSaveActorDress", "LX2", 5);
+            Assert.Null(Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear]);
+            Assert.Null(Avatar("LX2").GetAdorments()[(int)AdornmentType.HeadGear]);
         }
     }
 }

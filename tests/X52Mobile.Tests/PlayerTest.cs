@@ -20,6 +20,7 @@ namespace X52Mobile.Tests
             // a test starts as a new run of the program: its static loader and default resource table anew
             typeof(IxteTra.MidLayerTools).GetField("sResLoader", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(x52mobile.X52DefaultResInfos).GetField("sIns", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            x52mobile.X52DefaultResInfos.sBundleToRes.Clear();
             Host.Reset();
             Host.Out = Log;
             Application.dataPath = X52Scenes.FindDataPath();

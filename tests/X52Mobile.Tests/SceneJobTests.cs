@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using IxteTra;
 using UnityEngine;
 using x52mobile;
@@ -11,14 +10,7 @@ namespace X52Mobile.Tests
     // Scene jobs driven as the native side drives them, in the scenes the player composes; data from data/scene.
     public abstract class SceneTest : PlayerTest
     {
-        protected static readonly string FxUrl = "file://" + X52Scenes.FindDataPath() + "/StreamingAssets/defaultfx.assetbundle";
         protected static readonly string DataBundle = Url("scene/assets/data.assetbundle");
-
-        protected SceneTest()
-        {
-            // each test is a new run of the program: a new static resource loader (Host.Reset ended the old one's coroutines)
-            typeof(MidLayerTools).GetField("sResLoader", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
 
         // One native call line, as the Android stand-in keeps it.
         protected static string Call(string method, string msg, string p1, string p2)
@@ -55,23 +47,30 @@ namespace X52Mobile.Tests
 
     public class SceneJobTests : SceneTest
     {
+        static readonly string[][] Modes =
+        {
+            new[] { "ShowEmptyScene", "MSG_SHOW_EMPTYSCENE_DONE", "SCENEMODE_EMPTYSCENE", "EmptySceneMng" },
+            new[] { "ShowDressRoom", "MSG_SHOW_DRESSROOM_DONE", "SCENEMODE_DRESSROOM", "DressRoomMng" },
+            new[] { "ShowMainScene", "MSG_SHOW_MAINSCENE_DONE", "SCENEMODE_MAINROOM", "MainShowRoom" },
+            new[] { "ShowActorSelect", "MSG_SHOW_SELECTACTOR_DONE", "SCENEMODE_CHOOSEACTOR", null },
+        };
+
         [Fact]
         public void Job01_SceneModes_AnswerAndSwitchInAnyOrder()
         {
             Load("scene_entry");
-            string[] order = { "EMPTYSCENE", "DRESSROOM", "MAINSCENE", "SELECTACTOR", "EMPTYSCENE", "MAINSCENE", "DRESSROOM", "SELECTACTOR" };
-            foreach (string mode in order)
+            // every mode after every other one
+            foreach (int m in new[] { 0, 1, 0, 2, 0, 3, 1, 2, 1, 3, 2, 3, 0 })
             {
-                string show = mode == "EMPTYSCENE" ? "ShowEmptyScene" : mode == "DRESSROOM" ? "ShowDressRoom" : mode == "MAINSCENE" ? "ShowMainScene" : "ShowActorSelect";
-                string current = mode == "MAINSCENE" ? "MAINROOM" : mode == "SELECTACTOR" ? "CHOOSEACTOR" : mode;
                 Native.Clear();
-                Send(show, null);
+                Send(Modes[m][0], null);
                 Send("QueryU3DInfo", "QRY_CURRENT_SCENEMODE");
-                Assert.Equal(new[] { Call("UnityMsg", "MSG_SHOW_" + mode + "_DONE", "", ""), Call("UnityQueryBack", "QRY_CURRENT_SCENEMODE", "SCENEMODE_" + current, "") }, Native);
-                Assert.Equal(mode == "EMPTYSCENE", GameObject.Find("EmptySceneMng") != null);
-                Assert.Equal(mode == "DRESSROOM", GameObject.Find("DressRoomMng") != null);
-                Assert.Equal(mode == "MAINSCENE", GameObject.Find("MainShowRoom") != null);
-                Assert.Equal(mode != "EMPTYSCENE", GameObject.Find("SceneStaticObjects") != null);
+                Assert.Equal(new[] { Call("UnityMsg", Modes[m][1], "", ""), Call("UnityQueryBack", "QRY_CURRENT_SCENEMODE", Modes[m][2], "") }, Native);
+                for (int other = 0; other < 3; other++)
+                {
+                    Assert.Equal(other == m, GameObject.Find(Modes[other][3]) != null);
+                }
+                Assert.Equal(m != 0, GameObject.Find("SceneStaticObjects") != null);
             }
         }
 
@@ -102,7 +101,6 @@ namespace X52Mobile.Tests
             Assert.Contains("missing.assetbundle", Said("MSG_BUNDLE_LOADING_ERROR")[0]);
             Assert.Empty(Said("MSG_COMMON_BUNDLE_DONE"));
         }
-    
 
         [Fact]
         public void Job12_EmptyScene_CreatesPlacesQueriesAndRemovesObjects()
@@ -129,6 +127,7 @@ namespace X52Mobile.Tests
             Send("QueryU3DInfo", "QRY_SCENEOBJ_ROTATION,box2");
             Send("QueryU3DInfo", "QRY_CURRENT_CAMERANAME");
             Assert.Equal(Call("UnityQueryBack", "QRY_SCENEOBJ_POSITION", "1,2,3", ""), Native[0]);
+            Assert.StartsWith("u3dScene.UnityQueryBack(\"QRY_SCENEOBJ_ROTATION\"", Native[1]);
             string[] rot = Native[1].Split('"')[3].Split(',');
             Assert.Equal(new[] { 0f, 90f, 0f }, Array.ConvertAll(rot, r => (float)Math.Round(float.Parse(r), 3)));
             Assert.Equal(Call("UnityQueryBack", "QRY_CURRENT_CAMERANAME", "MainShowCamera", ""), Native[2]);
@@ -201,6 +200,7 @@ namespace X52Mobile.Tests
         {
             Load("scene_entry");
             Send("ShowMainScene", null);
+            // position, euler angles, then (as SceneLogicController.SetCurrentCamera takes them) field of view, near, far, depth
             Send("SetSceneCamera", "0,1.5,-6,10,20,0,35,0.5,200,2");
             Camera cam = Camera.main;
             Assert.Equal(new Vector3(0, 1.5f, -6), cam.transform.localPosition);
@@ -291,7 +291,7 @@ namespace X52Mobile.Tests
             Native.Clear();
             Send("TakeAPictureAndSave", Path.Combine(Path.GetTempPath(), "scenetests_no_dir", "shot.png"));
             Assert.Single(Native);
-            Assert.StartsWith("u3dScene.UnityErrorMsg(\"SwitchBackgroundImageToCamera Failed!\", \"Could not find a part of the path", Native[0]);
+            Assert.StartsWith("u3dScene.UnityErrorMsg(\"TakeAPictureAndSave Failed!\", \"Could not find a part of the path", Native[0]);
         }
 
         [Fact]

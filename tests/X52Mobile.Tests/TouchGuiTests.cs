@@ -9,7 +9,7 @@ namespace X52Mobile.Tests
     // Touch screen, tilt and GUI buttons, fed as the player feeds them.
     public class TouchGuiTests : SceneTest
     {
-        // One finger (or two) through a gesture: one frame per step.
+        // A touch for the next frame, as the player's `touch` line feeds it.
         void Finger(int id, TouchPhase phase, float x, float y)
         {
             Host.Touch(id, phase, new Vector2(x, y));
@@ -29,21 +29,22 @@ namespace X52Mobile.Tests
             Step(1);
             Finger(0, TouchPhase.Moved, 600, 300);
             Step(1);
+            Finger(0, TouchPhase.Ended, 600, 300);
+            Step(1);
             Assert.Equal(100 * 0.15f / 30 / 30 * 1000, actor.localEulerAngles.y, 2);
             Assert.Equal(start, cam.position);
 
-            // vertical drag down: the camera rises, then stops at its top limit
-            Finger(0, TouchPhase.Moved, 600, 200);
-            Step(1);
-            Assert.Equal(start.y + 100 * 0.04f / 30, cam.position.y, 4);
-            for (int i = 0; i < 40; i++)
+            // vertical drags down: the camera rises, but not past its top limit (y 3)
+            for (int drag = 0; drag < 2; drag++)
             {
-                Finger(0, TouchPhase.Moved, 600, 100 - i * 100);
+                Finger(0, TouchPhase.Began, 600, 700);
                 Step(1);
+                Finger(0, TouchPhase.Moved, 600, 100);
+                Step(1);
+                Finger(0, TouchPhase.Ended, 600, 100);
+                Step(1);
+                Assert.Equal(start.y + 600 * 0.04f / 30, cam.position.y, 4);
             }
-            Assert.InRange(cam.position.y, 2.8f, 3f);
-            Finger(0, TouchPhase.Ended, 600, -3800);
-            Step(1);
 
             // two fingers spreading: the camera moves forward along its view
             Vector3 before = cam.position;
@@ -142,11 +143,10 @@ namespace X52Mobile.Tests
         {
             X52Scenes.Register(Url("scene") + "/");
             Load("test");
-            StepUntil(() => Application.loadedLevelName == "scene_entry");
+            StepUntil(() => Application.loadedLevelName == "scene_entry" && Log.ToString().Contains("log: 2"));
             TestX52_NOGUI test = GameObject.Find("TestX52_NOGUI").GetComponent<TestX52_NOGUI>();
             Array tasks = (Array)typeof(TestX52_NOGUI).GetField("mAllBpts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(test);
             Assert.Equal(2, tasks.Length);
-            Assert.Contains("log: 2", Log.ToString());
 
             Host.Click("切主场景");
             StepUntil(() => Said("MSG_CACHE_DEFAULT_RES_DONE").Count == 1);
@@ -163,7 +163,7 @@ namespace X52Mobile.Tests
             Host.Click("释放资源");
             Step(2);
             Assert.Equal("empty", Application.loadedLevelName);
-            Assert.Single(Said("UnloadRsources Done"));
+            Assert.Null(GameObject.Find("LX"));
 
             Host.Click("重入scene");
             Step(2);

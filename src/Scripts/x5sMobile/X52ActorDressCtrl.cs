@@ -290,6 +290,7 @@ namespace x52mobile
                 return;
             }
 
+            dt.mTaskState = "loading";
             // load base resource first
             if (!string.IsNullOrEmpty(dt.mBaseBundlePath))
             {
@@ -297,7 +298,6 @@ namespace x52mobile
             }
 
             mResourceLoader.StartLoadingAssetBundle(dt.mBundlePath);
-            dt.mTaskState = "loading";
 
             string bundle_str = string.IsNullOrEmpty(dt.mBaseBundlePath) ? dt.mBundlePath : dt.mBundlePath + ';' + dt.mBaseBundlePath;
             this.SendLogMessage("DressTask Start Loading", dt.mDressName, bundle_str);

@@ -253,7 +253,7 @@ namespace x52mobile
             string[] param_strs = param.Split(',');      
             if (param_strs.Length != 2)
             {
-                SendUnityErrorMessage("CacheDefRes() params error: ", param, string.Empty);
+                SendUnityErrorMessage("SetActorVisible() params error: ", param, string.Empty);
                 return;
             }
 
@@ -678,7 +678,7 @@ namespace x52mobile
             }
             catch (Exception ex)
             {
-                SendUnityErrorMessage("SwitchBackgroundImageToCamera Failed!", ex.Message, ex.StackTrace);
+                SendUnityErrorMessage("TakeAPictureAndSave Failed!", ex.Message, ex.StackTrace);
             }
         }
 
