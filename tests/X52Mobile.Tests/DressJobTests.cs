@@ -10,7 +10,6 @@ namespace X52Mobile.Tests
     // Jobs 3-11 and 17 of SCOPE.md: default resources, main-room actors, dressing, actions, poses, dress room.
     public class DressJobTests : PlayerTest
     {
-        // PlayerTest makes X52DefaultResInfos anew; it adds its default resources to this static table again.
         const string Head = "Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Head";
 
         static string Part(string name)

@@ -179,6 +179,39 @@ namespace X52Mobile.Tests
         }
 
         [Fact]
+        public void Job30_DefaultDataLoadsFromItsUrlsAndParses()
+        {
+            IResourceLoader loader = MidLayerTools.GetResourceLoader(new GameObject("MidLayer").AddComponent<MidLayerComponent>(), string.Empty);
+            X52DefaultResInfos infos = X52DefaultResInfos.GetIns();
+            List<DefaultResInf> all = new List<DefaultResInf>();
+            foreach (ResSex sex in new[] { ResSex.FEMALE, ResSex.MALE })
+            {
+                all.AddRange(infos.GetDefRes_Stripped(sex).Values);
+                all.AddRange(infos.GetDefRes_PetDress(sex).Values);
+                all.AddRange(infos.GetDefRes_Action(sex).Values);
+                all.AddRange(infos.GetDefRes_PetAction(sex).Values);
+            }
+            foreach (DefaultResInf inf in all)
+            {
+                if (!inf.mBundlePath.StartsWith("resources/"))
+                {
+                    loader.StartLoadingAssetBundle(inf.mBundlePath);
+                    StepUntil(() => ((ResourceLoader)loader).GetLoadedAssetBundle(inf.mBundlePath) != null);
+                }
+                object res = loader.LoadResourceFromLocal(inf.mBundlePath, inf.mResName, inf.mType, false, out mError);
+                BodyPartResImpl bpt = res as BodyPartResImpl;
+                Assert.True(bpt != null ? bpt.Org.AllEntries.Count > 0 : ((ActionResourceX52)res).ActionData != null, inf.mResName);
+            }
+            Assert.Equal(28, all.Count);
+
+            X52ActorFigMng.Initialize();
+            foreach (bool pet in new[] { false, true })
+            {
+                Assert.NotNull(X52ActorFigMng.SpawnFigInstance("fig", EActorGender.Male, pet).transform.Find("Bip01"));
+            }
+        }
+
+        [Fact]
         public void Job31_SecurityManagerRegistersStrategiesAndNoneFlagGoesInFront()
         {
             BundleSecurityManager mgr = BundleSecurityManager.Instance();
