@@ -50,12 +50,12 @@ namespace X52Mobile.Tests
 
         static string Msg(string msg, string p1, string p2 = "")
         {
-            return "u3dScene.UnityMsg(\"" + msg + "\", \"" + p1 + "\", \"" + p2 + "\")";
+            return Call("UnityMsg", msg, p1, p2);
         }
 
         static string Err(string msg, string p1, string p2 = "")
         {
-            return "u3dScene.UnityErrorMsg(\"" + msg + "\", \"" + p1 + "\", \"" + p2 + "\")";
+            return Call("UnityErrorMsg", msg, p1, p2);
         }
 
         // An error answered whose first parameter starts with p1.

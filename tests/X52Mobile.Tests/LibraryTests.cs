@@ -28,15 +28,6 @@ namespace X52Mobile.Tests
             return loader;
         }
 
-        protected void StepUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++)
-            {
-                Step(1);
-            }
-            Assert.True(done());
-        }
-
         protected static GameObject Spawn(string fig)
         {
             GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("art/role/actions/" + fig, typeof(GameObject)));

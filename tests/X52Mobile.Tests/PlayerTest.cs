@@ -65,6 +65,21 @@ namespace X52Mobile.Tests
             get { return Host.NativeCalls; }
         }
 
+        protected void StepUntil(Func<bool> done, int frames = 300)
+        {
+            for (int i = 0; i < frames && !done(); i++)
+            {
+                Step(1);
+            }
+            Assert.True(done());
+        }
+
+        // One native call line, as the Android stand-in keeps it.
+        protected static string Call(string method, string msg, string p1, string p2)
+        {
+            return "u3dScene." + method + "(\"" + msg + "\", \"" + p1 + "\", \"" + p2 + "\")";
+        }
+
         // The native calls whose first argument is msg.
         protected static List<string> Said(string msg)
         {

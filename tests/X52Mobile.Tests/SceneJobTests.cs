@@ -12,21 +12,6 @@ namespace X52Mobile.Tests
     {
         protected static readonly string DataBundle = Url("scene/assets/data.assetbundle");
 
-        // One native call line, as the Android stand-in keeps it.
-        protected static string Call(string method, string msg, string p1, string p2)
-        {
-            return "u3dScene." + method + "(\"" + msg + "\", \"" + p1 + "\", \"" + p2 + "\")";
-        }
-
-        protected void StepUntil(Func<bool> done, int frames = 300)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                Step(1);
-            }
-            Assert.True(done());
-        }
-
         // The main room of the loaded scene with the defaultfx shaders, the cached default bodies and actor LX (and the pet "Pet").
         protected void MainRoomWithActors(bool pet)
         {
