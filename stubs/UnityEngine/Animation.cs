@@ -55,12 +55,6 @@ namespace UnityEngine
         public AnimationBlendMode blendMode { get; set; }
         public float length { get { return clip != null ? clip.length : 0f; } }
 
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
-
         public void AddMixingTransform(Transform mix)
         {
             AddMixingTransform(mix, true);
@@ -122,12 +116,6 @@ namespace UnityEngine
         public void RemoveClip(AnimationClip clip)
         {
             m_States.RemoveAll(s => s.clip == clip);
-        }
-
-        public AnimationClip GetClip(string name)
-        {
-            AnimationState s = this[name];
-            return s != null ? s.clip : null;
         }
 
         public bool IsPlaying(string name)

@@ -26,13 +26,7 @@ namespace UnityEngine
         static readonly List<Touch> s_Fed = new List<Touch>();
 
         public static Vector3 acceleration { get; internal set; }
-        public static int touchCount { get { return s_Touches.Count; } }
         public static Touch[] touches { get { return s_Touches.ToArray(); } }
-
-        public static Touch GetTouch(int index)
-        {
-            return s_Touches[index];
-        }
 
         internal static void Feed(int fingerId, TouchPhase phase, Vector2 position)
         {

@@ -85,13 +85,6 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            Vector3 local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-            Vector2 half = HalfView(local.z);
-            return new Vector3((local.x / half.x + 1f) * 0.5f * pixelWidth, (local.y / half.y + 1f) * 0.5f * pixelHeight, local.z);
-        }
-
         public Ray ScreenPointToRay(Vector3 p)
         {
             Vector3 near = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
