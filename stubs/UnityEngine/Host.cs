@@ -35,13 +35,7 @@ namespace UnityEngine
                 Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
                 return;
             }
-            foreach (GameObject go in SceneObjects())
-            {
-                if (!go.m_Destroyed && go.transform.parent == null && !go.m_DontDestroy)
-                {
-                    go.DestroyNow(true);
-                }
-            }
+            DestroyRoots(false);
             Application.loadedLevelName = name;
             s_Loading = new List<GameObject>();
             Composing = true;
@@ -86,18 +80,7 @@ namespace UnityEngine
             s_Time += deltaTime;
             Time.frameCount++;
             Input.BeginFrame();
-            List<MonoBehaviour> live = new List<MonoBehaviour>();
-            foreach (GameObject go in SceneObjects())
-            {
-                foreach (Component c in go.m_Components)
-                {
-                    MonoBehaviour mb = c as MonoBehaviour;
-                    if (mb != null && mb.m_Live)
-                    {
-                        live.Add(mb);
-                    }
-                }
-            }
+            List<MonoBehaviour> live = LiveBehaviours();
             foreach (MonoBehaviour mb in live)
             {
                 if (mb.m_Live && !mb.m_Started)
@@ -210,21 +193,41 @@ namespace UnityEngine
 
         public static void Quit()
         {
+            foreach (MonoBehaviour mb in LiveBehaviours())
+            {
+                if (mb.m_Live)
+                {
+                    Invoke(mb, "OnApplicationQuit", null, false);
+                }
+            }
+            // then the player tears the scene down: OnDisable and OnDestroy
+            DestroyRoots(true);
+        }
+
+        // The behaviours of the scene that get callbacks now, in creation order.
+        static List<MonoBehaviour> LiveBehaviours()
+        {
+            List<MonoBehaviour> live = new List<MonoBehaviour>();
             foreach (GameObject go in SceneObjects())
             {
-                foreach (Component c in go.m_Components.ToArray())
+                foreach (Component c in go.m_Components)
                 {
                     MonoBehaviour mb = c as MonoBehaviour;
                     if (mb != null && mb.m_Live)
                     {
-                        Invoke(mb, "OnApplicationQuit", null, false);
+                        live.Add(mb);
                     }
                 }
             }
-            // then the player tears the scene down: OnDisable and OnDestroy
+            return live;
+        }
+
+        // Destroys the scene's root objects with their callbacks; those kept by DontDestroyOnLoad too when all.
+        static void DestroyRoots(bool all)
+        {
             foreach (GameObject go in SceneObjects())
             {
-                if (!go.m_Destroyed && go.transform.parent == null)
+                if (!go.m_Destroyed && go.transform.parent == null && (all || !go.m_DontDestroy))
                 {
                     go.DestroyNow(true);
                 }

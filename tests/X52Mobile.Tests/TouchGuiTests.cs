@@ -15,6 +15,17 @@ namespace X52Mobile.Tests
             Host.Touch(id, phase, new Vector2(x, y));
         }
 
+        // One finger down, moved, up, a frame each.
+        void Drag(float x0, float y0, float x1, float y1)
+        {
+            Finger(0, TouchPhase.Began, x0, y0);
+            Step(1);
+            Finger(0, TouchPhase.Moved, x1, y1);
+            Step(1);
+            Finger(0, TouchPhase.Ended, x1, y1);
+            Step(1);
+        }
+
         [Fact]
         public void Job21_MainCameraController_DragRotatesActorsRaisesAndPinchMovesCamera()
         {
@@ -25,24 +36,14 @@ namespace X52Mobile.Tests
             Vector3 start = cam.position;
 
             // horizontal drag to the left: the actor turns
-            Finger(0, TouchPhase.Began, 700, 300);
-            Step(1);
-            Finger(0, TouchPhase.Moved, 600, 300);
-            Step(1);
-            Finger(0, TouchPhase.Ended, 600, 300);
-            Step(1);
+            Drag(700, 300, 600, 300);
             Assert.Equal(100 * 0.15f / 30 / 30 * 1000, actor.localEulerAngles.y, 2);
             Assert.Equal(start, cam.position);
 
             // vertical drags down: the camera rises, but not past its top limit (y 3)
             for (int drag = 0; drag < 2; drag++)
             {
-                Finger(0, TouchPhase.Began, 600, 700);
-                Step(1);
-                Finger(0, TouchPhase.Moved, 600, 100);
-                Step(1);
-                Finger(0, TouchPhase.Ended, 600, 100);
-                Step(1);
+                Drag(600, 700, 600, 100);
                 Assert.Equal(start.y + 600 * 0.04f / 30, cam.position.y, 4);
             }
 
