@@ -308,6 +308,13 @@ namespace X52Mobile.Tests
 
             Send("DressRoomSaveActorDress", "LX", 5);
             Assert.Equal("hat01.spe", Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear].GetADOName());
+
+            // back in the main room (and again after the empty scene) the actor's fig is there, dressed
+            Send("ShowMainScene", null);
+            Send("ShowEmptyScene", null);
+            Send("ShowMainScene", null);
+            Assert.NotNull(GameObject.Find("LX").transform.Find(Head + "/hat01.spe/hat_bone"));
+            Assert.DoesNotContain(Native, l => l.EndsWith("\"Error\")"));
         }
 
         // Errors the jobs answer on bad input.

@@ -125,6 +125,8 @@ namespace x52mobile
                 {
                     mFingerRotateObject = new GameObject("FingerRotateObject");
                 }
+                mGyroscopeRotateObject.SetActive(true);
+                mFingerRotateObject.SetActive(true);
             }
         }
 
@@ -145,11 +147,11 @@ namespace x52mobile
                 }
                 if (mGyroscopeRotateObject != null)
                 {
-                    GameObject.Destroy(mGyroscopeRotateObject);
+                    mGyroscopeRotateObject.SetActive(false);
                 }
                 if (mFingerRotateObject != null)
                 {
-                    GameObject.Destroy(mFingerRotateObject);
+                    mFingerRotateObject.SetActive(false);
                 }
             }
         }
