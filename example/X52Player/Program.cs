@@ -14,6 +14,7 @@ public static class Program
     {
         string scene = "scene_entry";
         string resUrl = null;
+        bool forceGC = Array.IndexOf(args, "--force-gc") >= 0;
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--scene")
@@ -27,7 +28,7 @@ public static class Program
         }
 
         Application.dataPath = X52Scenes.FindDataPath();
-        X52Scenes.Register(resUrl);
+        X52Scenes.Register(resUrl, forceGC);
         Host.LoadScene(scene);
 
         BlockingCollection<string> input = new BlockingCollection<string>();
@@ -101,7 +102,7 @@ public static class Program
                 }
                 else if (parts.Length >= 2)
                 {
-                    Host.SendMessage(parts[0], parts[1], parts.Length > 2 ? parts[2] : null);
+                    Host.SendMessage(parts[0], parts[1], parts.Length > 2 ? parts[2] : "");
                 }
                 else
                 {

@@ -24,8 +24,12 @@ public static class X52Scenes
         return null;
     }
 
-    public static void Register(string resUrl)
+    static bool sForceGC;
+
+    // forceGC: ResourceMonitor's ForceGC, the inspector toggle that shows its GC button
+    public static void Register(string resUrl, bool forceGC = false)
     {
+        sForceGC = forceGC;
         Host.RegisterScene("scene_entry", ComposeEntry);
         Host.RegisterScene("empty", () => NewObject("MsgDispatcher", null).AddComponent<MsgDispatcher>());
         Host.RegisterScene("test", () =>
@@ -107,6 +111,7 @@ public static class X52Scenes
         GameObject monitorObj = NewObject("ResourceMonitor", null);
         ResourceMonitor monitor = monitorObj.AddComponent<ResourceMonitor>();
         monitor.DebugText = monitorObj.AddComponent<GUIText>();
+        monitor.ForceGC = sForceGC;
 
         // scene logic
         GameObject logicObj = NewObject("SceneLogicController", null);

@@ -159,7 +159,7 @@ namespace UnityEngine
             }
             else
             {
-                t.parent = parent;
+                t.SetParentLocal(parent);
             }
             if (e.HasAttribute("position"))
             {

@@ -75,7 +75,7 @@ namespace UnityEngine
                 return Lerp(a, b, t);
             }
             Vector3 na = a / ma, nb = b / mb;
-            float angle = Mathf.Acos(Mathf.Clamp(Dot(na, nb), -1f, 1f));
+            float angle = Mathf.Atan2(Cross(na, nb).magnitude, Dot(na, nb));
             if (angle < 1e-5f)
             {
                 return Lerp(a, b, t);

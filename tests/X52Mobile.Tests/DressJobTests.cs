@@ -164,6 +164,20 @@ namespace X52Mobile.Tests
         }
 
         [Fact]
+        public void Job05_SetGroupBodyPart_OtherBundlesLoadAfterIt_EachPartAnsweredOnce()
+        {
+            MainRoom();
+            MainActor("LX");
+            Send("SetGroupBodyPart", "LX,31," + Part("104012") + "," + Part("103011"), 1);
+            Send("SetAdornment", Hat("LX", 7), 1);
+            Send("SetAdornment", "LX,8,7,glass01.spe," + Url("dress/glass01.spe.assetbundle"), 1);
+            Send("SetSpeRing", "LX,2,ring01.spe," + Url("dress/ring01.spe.assetbundle"), 10);
+            Assert.Equal(new List<string> { Msg("MSG_SETBODYPART_DONE", "104012.bpt"), Msg("MSG_SETBODYPART_DONE", "103011.bpt") }, Said("MSG_SETBODYPART_DONE"));
+            Assert.Single(Native, Msg("MSG_SETBODYPART_GROUP_DONE", "31"));
+            Assert.DoesNotContain(Native, l => l.EndsWith("\"Error\")"));
+        }
+
+        [Fact]
         public void Job06_SetAdornment_OnHeadBone_SetSpeRing_EmptySpeRemoves()
         {
             MainRoom();
@@ -270,6 +284,7 @@ namespace X52Mobile.Tests
             Assert.True(early < 0.999f);
             Step(10);
             Assert.True(Mathf.Abs(Quaternion.Dot(arm.localRotation, pose)) > 0.9999f);
+            Assert.Equal(-0.25f, arm.localPosition.x, 5);
 
             Send("ClearActorPose", "LX");
             arm.localRotation = Quaternion.identity;

@@ -85,6 +85,11 @@ namespace X52Mobile.Tests
             Assert.Single(Said("MSG_BUNDLE_LOADING_ERROR"));
             Assert.Contains("missing.assetbundle", Said("MSG_BUNDLE_LOADING_ERROR")[0]);
             Assert.Empty(Said("MSG_COMMON_BUNDLE_DONE"));
+
+            // asked again, it is loaded again and fails again
+            Send("SetCommonBundlePath", Url("scene/missing.assetbundle"), 10);
+            Assert.Equal(2, Said("MSG_BUNDLE_LOADING_ERROR").Count);
+            Assert.Empty(Said("MSG_COMMON_BUNDLE_DONE"));
         }
 
         [Fact]

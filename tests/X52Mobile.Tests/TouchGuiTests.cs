@@ -133,7 +133,9 @@ namespace X52Mobile.Tests
             GC.Collect();
             Assert.True(asset.IsAlive);
 
-            GameObject.Find("ResourceMonitor").GetComponent<ResourceMonitor>().ForceGC = true;
+            // the start's --force-gc
+            X52Scenes.Register(null, true);
+            Load("scene_entry");
             Host.Click("GC");
             Step(1);
             Assert.False(asset.IsAlive);

@@ -446,7 +446,7 @@ namespace x52mobile
                     continue;
                 }
 
-                if (task.mTaskState != "loaded")
+                if (task.mTaskState == "loading")
                 {
                     this.SendLogMessage("DressTask Loaded", task.mDressName, string.Empty);
 

@@ -264,6 +264,7 @@ namespace x52mobile
             if (!string.IsNullOrEmpty(error))
             {
                 TriggerErrorMsg("MSG_BUNDLE_LOADING_ERROR", "bundleName: " + bundleName + " error: " + error, string.Empty);
+                mCommonBundle.Remove(bundleName);
                 return;
             }
 
