@@ -24,13 +24,10 @@ public static class X52Scenes
         return null;
     }
 
-    static bool sForceGC;
-
     // forceGC: ResourceMonitor's ForceGC, the inspector toggle that shows its GC button
     public static void Register(string resUrl, bool forceGC = false)
     {
-        sForceGC = forceGC;
-        Host.RegisterScene("scene_entry", ComposeEntry);
+        Host.RegisterScene("scene_entry", () => ComposeEntry(forceGC));
         Host.RegisterScene("empty", () => NewObject("MsgDispatcher", null).AddComponent<MsgDispatcher>());
         Host.RegisterScene("test", () =>
         {
@@ -52,7 +49,7 @@ public static class X52Scenes
         return go;
     }
 
-    static void ComposeEntry()
+    static void ComposeEntry(bool forceGC)
     {
         // cameras: the main one stays in every mode (the empty scene uses Camera.main)
         GameObject mainCamObj = NewObject("MainShowCamera", null);
@@ -111,7 +108,7 @@ public static class X52Scenes
         GameObject monitorObj = NewObject("ResourceMonitor", null);
         ResourceMonitor monitor = monitorObj.AddComponent<ResourceMonitor>();
         monitor.DebugText = monitorObj.AddComponent<GUIText>();
-        monitor.ForceGC = sForceGC;
+        monitor.ForceGC = forceGC;
 
         // scene logic
         GameObject logicObj = NewObject("SceneLogicController", null);
