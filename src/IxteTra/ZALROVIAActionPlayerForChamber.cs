@@ -20,7 +20,11 @@ namespace IxteTra
             {
                 mRootBone.localPosition *= PET_ROOTMOTION_SCALE;
             }
-            mFigInstance.transform.position += offset;  //for role
+            if (mIsRootMotionDirty)
+            {
+                mFigInstance.transform.position += offset;  //for role
+                mIsRootMotionDirty = false;
+            }
         }
 
         private bool mUseRoleRootAction = false;

@@ -142,7 +142,6 @@ namespace x52mobile
 
         public void PauseRendering()
         {
-            mPausedCameras.Clear();
             mPausedCameras.AddRange(Camera.allCameras);
             foreach (Camera cam in mPausedCameras)
             {

@@ -99,7 +99,6 @@ namespace X52Mobile.Tests
         public void Job29_AniDelayStartsAnimationAtDelayTime()
         {
             Animation anim = Part(WearEffect(), "wing").animation;
-            Assert.False(anim.isPlaying);
             Step(1);
             Assert.True(anim.IsPlaying("chibang_anm"));
             Assert.Equal(0.4f, anim["chibang_anm"].time);

@@ -90,6 +90,7 @@ namespace X52Mobile.Tests
         {
             Load("scene_entry");
             Send("CacheDefRes", "true,false,", 5);
+            Send("CacheDefRes", "true,false,", 5);
             Assert.Contains(Msg("MSG_CACHE_DEFAULT_RES_DONE", "All default resources loaded"), Native);
             Assert.True(ResourceCache.IsResourceCached("104001.bpt"));
             Send("UnCacheAllDefRes", null);
@@ -233,6 +234,8 @@ namespace X52Mobile.Tests
             MainActor("LX2");
             Send("SetGroupBodyPart", "LX,1," + Part("104012"), 10);
             Send("SetAdornment", Hat("LX", 7), 10);
+            // a bundle that finishes loading while the copied hat waits in the queue
+            Send("SetSpeRing", "LX,2,ring01.spe," + Url("dress/ring01.spe.assetbundle"), 1);
             Send("CopyActorDressMain", "LX,LX2", 10);
             Assert.Equal("104012.bpt", Avatar("LX2").GetBodyParts()[4].GetBPTName());
             Assert.Equal("hat01.spe", Avatar("LX2").GetAdorments()[(int)AdornmentType.HeadGear].GetADOName());
@@ -353,6 +356,11 @@ namespace X52Mobile.Tests
             Send("CacheDefRes", "true,true,", 5);
             Assert.True(Answered("MSG_BUNDLE_LOADING_ERROR", "bundleName: file://" + DataDir + "/dress/none/art/role/pet/male/face/302001001.bpt.assetbundle"));
             Assert.Empty(Said("MSG_CACHE_DEFAULT_RES_DONE"));
+
+            // then a folder that holds them
+            Send("AddSDCardResPath", DataDir + "/dress/sd/");
+            Send("CacheDefRes", "true,true,", 5);
+            Assert.Single(Said("MSG_CACHE_DEFAULT_RES_DONE"));
         }
 
         [Theory]
@@ -480,6 +488,16 @@ namespace X52Mobile.Tests
             Assert.Empty(Said("MSG_SETADORMENT_DONE"));
             Assert.Equal(Vector4.zero, Mat("104001_body").GetVector("SkinColor"));
             Assert.Equal(Vector4.zero, Mat("104001_body").GetVector("DiffuseColorFactorC0"));
+        }
+
+        [Fact]
+        public void Job08_CopyActorDressMain_AsFirstDressCall_Answers()
+        {
+            MainRoom();
+            MainActor("LX");
+            MainActor("LX2");
+            Send("CopyActorDressMain", "LX,LX2", 10);
+            Assert.Contains(Msg("MSG_SETBODYPART_GROUP_DONE", int.MaxValue.ToString()), Native);
         }
 
         [Fact]

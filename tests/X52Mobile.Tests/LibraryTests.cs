@@ -290,14 +290,17 @@ namespace X52Mobile.Tests
             GameObject fig = Spawn("fig_pet");
             IMidActor pet = NewActor(fig, AvatarType.AvatarX52, ActionType.ActionX52Pet);
             ActionResource res = (ActionResource)loader.LoadResourceFromLocal(ActionsPath, action, typeof(ActionResource), false, out mError);
-            pet.GetActionPlayer().GetActionChannel(1).SetAction(res, ActionPlayType.Loop);
-
             // the root bone as a role's animation places it
             Transform root = fig.transform.FindChild("Bip01");
             root.localPosition = new Vector3(0.2f, 1.712247f, 0.4f);
+            pet.GetActionPlayer().GetActionChannel(1).SetAction(res, ActionPlayType.Loop);
+
             pet.LateUpdate(1f / 30);
             Assert.Equal(rootY, root.localPosition.y, 4);
             Assert.Equal(0.4f * rootY / 1.712247f, root.localPosition.z, 4);
+            // the root bone's offset at SetAction moves the fig once, not every frame
+            pet.LateUpdate(1f / 30);
+            Assert.Equal(0.4f, fig.transform.position.z, 4);
         }
     }
 

@@ -169,6 +169,7 @@ namespace X52Mobile.Tests
             Send("ShowMainScene", null);
             int cameras = Camera.allCameras.Length;
             Send("PauseRendering", null);
+            Send("PauseRendering", null);
             Assert.Empty(Camera.allCameras);
             Assert.Null(Camera.main);
             Send("ResumeRendering", null);

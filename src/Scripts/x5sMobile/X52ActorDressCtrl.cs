@@ -408,7 +408,7 @@ namespace x52mobile
                 task.mBundleLoadStep[1] = bundle_pathname;
             }
 
-            if (!task.IsBundleFinished())
+            if (!task.IsBundleFinished() || task.mTaskState != "loading")
             {
                 return;
             }

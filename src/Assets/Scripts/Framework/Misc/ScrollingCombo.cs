@@ -166,6 +166,7 @@ namespace x52mobile
             string[] param_strs = param.Split(',');
             mSceneLogic.ChangeSceneMode("SCENEMODE_MAINROOM");
             SendUnityLogMessage("CopyActorDressMain: ", param_strs[0], param_strs[1]);
+            mMainRoom.SetUnityMessageSender(this);
             mMainRoom.CopyActorDress(param_strs[0], param_strs[1]);
         }
 

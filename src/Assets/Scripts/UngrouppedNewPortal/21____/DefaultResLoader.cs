@@ -265,6 +265,7 @@ namespace x52mobile
             {
                 TriggerErrorMsg("MSG_BUNDLE_LOADING_ERROR", "bundleName: " + bundleName + " error: " + error, string.Empty);
                 mCommonBundle.Remove(bundleName);
+                mLoadingBundles.Remove(bundleName);
                 return;
             }
 
@@ -319,6 +320,7 @@ namespace x52mobile
 
                 if (ResourceCache.UseCachedResource(resName) != null)
                 {
+                    mLoadedRes.Add(res);
                     continue;
                 }
 
