@@ -423,6 +423,18 @@ namespace X52Mobile.Tests
         }
 
         [Fact]
+        public void Job05_SetGroupBodyPart_BaseAlreadyCached_ReleasedWithTheActor()
+        {
+            MainRoom();
+            MainActor("LX");
+            Send("SetGroupBodyPart", "LX,1," + Part("104011"), 10);
+            Send("SetGroupBodyPart", "LX,2," + Part("104012"), 10);
+            Send("RemoveActorMain", "LX");
+            Assert.False(ResourceCache.IsResourceCached("104012.bpt"));
+            Assert.False(ResourceCache.IsResourceCached("104011.bpt"));
+        }
+
+        [Fact]
         public void Job05_SetGroupBodyPart_MissingBundle_AnswersErrorsThenGroupDone()
         {
             MainRoom();

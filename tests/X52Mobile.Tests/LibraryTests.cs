@@ -139,6 +139,9 @@ namespace X52Mobile.Tests
             StepUntil(() => loader.GetOnLoadingResourcesNum() == 0);
             Assert.Equal(new[] { "lib_note.txt" }, got.Keys.ToArray());
             Assert.Empty(errors);
+            // a load asked for right after still runs
+            loader.LoadResourceFromLocal(Bundle, "lib_mat", typeof(Material), true, out mError);
+            StepUntil(() => got.ContainsKey("lib_mat"));
         }
 
         [Fact]

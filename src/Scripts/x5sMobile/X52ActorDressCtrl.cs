@@ -588,7 +588,7 @@ namespace x52mobile
         protected void CacheBodyPartFronBundle(X52DressTask dress_task, IResourceLoader loader)
         {
             string detail_err = string.Empty;
-            if(dress_task.mBaseBundlePath.Length > 0 && ResourceCache.UseCachedResource(dress_task.mBaseDressName) == null)
+            if(dress_task.mBaseBundlePath.Length > 0 && !ResourceCache.IsResourceCached(dress_task.mBaseDressName))
             {
                 object base_resobj = loader.LoadResourceFromLocal(dress_task.mBaseBundlePath, dress_task.mBaseDressName,
                                                          typeof(BodyPartRes), false, out detail_err);
