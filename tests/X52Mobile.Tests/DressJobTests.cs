@@ -474,6 +474,20 @@ namespace X52Mobile.Tests
         }
 
         [Fact]
+        public void Job06_SetSpeRing_ComplexRingTakesItsBase_OtherWearerKeepsIt()
+        {
+            MainRoom();
+            MainActor("LX");
+            MainActor("LX2");
+            Send("SetSpeRing", "LX2,2,ring01.spe," + Url("dress/ring01.spe.assetbundle"), 10);
+            Send("SetSpeRing", "LX,2,ring02.spe," + Url("dress/ring02.spe.assetbundle"), 10);
+            Assert.Equal("ring02.spe", Avatar("LX").GetSpeRings()[2].GetSPRName());
+            Send("RemoveActorMain", "LX");
+            Assert.False(ResourceCache.IsResourceCached("ring02.spe"));
+            Assert.True(ResourceCache.IsResourceCached("ring01.spe"));
+        }
+
+        [Fact]
         public void Job06_SetAdornment_MissingBundle_AnswersLoadingErrorAndAttachesNothing()
         {
             MainRoom();

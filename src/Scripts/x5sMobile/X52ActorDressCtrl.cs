@@ -239,6 +239,8 @@ namespace x52mobile
             dress_task.mAttachedPos = pos;
             dress_task.mIsRing = true;
 
+            X52DressTaskHelper.CkeckDressTaskBaseResource(dress_task);
+
             if (string.IsNullOrEmpty(dress_task.mDressName))
             {
                 RemoveAttachedSpeFromMidActor(dress_task);
