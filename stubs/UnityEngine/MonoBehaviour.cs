@@ -185,14 +185,14 @@ namespace UnityEngine
                         m_WaitUntil = Host.s_Time + ws.m_Seconds;
                     }
                     Coroutine child = m_Wait as Coroutine;
-                    if (child != null && child.m_Done)
-                    {
-                        // a coroutine that has already ended is not waited for
-                        Step();
-                        return;
-                    }
                     if (child != null)
                     {
+                        if (child.m_Done)
+                        {
+                            // a coroutine that has already ended is not waited for
+                            Step();
+                            return;
+                        }
                         child.m_Parent = this;
                     }
                 }
