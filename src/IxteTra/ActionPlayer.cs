@@ -67,7 +67,7 @@ namespace IxteTra
         {
             mPaused = p;
 
-            AnimationState state = mPlayer.U3DAnimation[this.mStateQueue.Tail];
+            AnimationState state = (mStateQueue.Tail != null) ? mPlayer.U3DAnimation[this.mStateQueue.Tail] : null;
 
             if (mPaused)
             {

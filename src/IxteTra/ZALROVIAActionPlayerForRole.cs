@@ -99,9 +99,12 @@ namespace IxteTra
             }
             else
             {
-                mU3DAnimation[root_anim_name].time = channel.PausedStamp;
+                if (root_anim_name != null)
+                {
+                    mU3DAnimation[root_anim_name].time = channel.PausedStamp;
+                    mU3DAnimation.Play(root_anim_name);
+                }
                 mU3DAnimation[action_anim_name].time = channel.PausedStamp;
-                mU3DAnimation.Play(root_anim_name);
                 mU3DAnimation.Play(action_anim_name);
             }
         }

@@ -106,10 +106,7 @@ namespace x52mobile
 			ISceneObj scene_obj = null;
 			if(mSceneObjs.TryGetValue(name, out scene_obj))
 			{
-				if(release_res)
-				{
-					scene_obj.Release(release_res);
-				}
+				scene_obj.Release(release_res);
 				mSceneObjs.Remove(name);
 			}
 		}
@@ -127,7 +124,7 @@ namespace x52mobile
 		public void SetSceneObjLookatPt(string obj_name, Vector3 pt)
 		{
 			Camera cam = GetCurrentCamera();
-			if(cam.name == obj_name)
+			if(cam != null && cam.name == obj_name)
 			{
 				cam.transform.LookAt(pt);
 				return;
@@ -142,7 +139,7 @@ namespace x52mobile
 		public void SetSceneObjPosition(string obj_name, Vector3 pos)
 		{
 			Camera cam = GetCurrentCamera();
-			if(cam.name == obj_name)
+			if(cam != null && cam.name == obj_name)
 			{
 				cam.transform.position = pos;
 				return;
@@ -157,7 +154,7 @@ namespace x52mobile
 		public Vector3 GetSceneObjPosition(string obj_name)
 		{
 			Camera cam = GetCurrentCamera();
-			if(cam.name == obj_name)
+			if(cam != null && cam.name == obj_name)
 			{
 				Vector3 cam_pos = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z);
 				return cam_pos;
@@ -174,7 +171,7 @@ namespace x52mobile
 		public void SetSceneObjRotation(string obj_name, Vector3 rot)
 		{
 			Camera cam = GetCurrentCamera();
-			if(cam.name == obj_name)
+			if(cam != null && cam.name == obj_name)
 			{
 				cam.transform.eulerAngles = rot;
 				return;
@@ -189,7 +186,7 @@ namespace x52mobile
 		public Vector3 GetSceneObjRotation(string obj_name)
 		{
 			Camera cam = GetCurrentCamera();
-			if(cam.name == obj_name)
+			if(cam != null && cam.name == obj_name)
 			{
 				Vector3 cam_rot = new Vector3(cam.transform.eulerAngles.x, cam.transform.eulerAngles.y, cam.transform.eulerAngles.z);
 				return cam_rot;

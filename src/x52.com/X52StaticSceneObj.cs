@@ -10,7 +10,7 @@ namespace x52mobile
 
 		public string GetName()
 		{
-			return mGameObj.name;
+			return mGameObj != null ? mGameObj.name : string.Empty;
 		}
 
 		public void SetActive(bool active)

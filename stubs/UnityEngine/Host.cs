@@ -268,9 +268,9 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, string method)
+        internal static void StopCoroutines(MonoBehaviour owner, string method, System.Collections.IEnumerator routine = null)
         {
-            s_Coroutines.RemoveAll(c => c.m_Owner == (object)owner && (method == null || c.m_Method == method));
+            s_Coroutines.RemoveAll(c => c.m_Owner == (object)owner && (routine != null ? c.m_Routine == routine : method == null || c.m_Method == method));
         }
 
         // A behaviour's method of that name, private and inherited ones too, with at most one parameter.

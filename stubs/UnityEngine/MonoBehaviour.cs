@@ -78,6 +78,11 @@ namespace UnityEngine
             Host.StopCoroutines(this, methodName);
         }
 
+        public void StopCoroutine(IEnumerator routine)
+        {
+            Host.StopCoroutines(this, null, routine);
+        }
+
         public void StopAllCoroutines()
         {
             Host.StopCoroutines(this, null);

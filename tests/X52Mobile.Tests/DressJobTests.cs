@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using IxteTra;
 using UnityEngine;
 using x52mobile;
@@ -70,6 +74,13 @@ namespace X52Mobile.Tests
             return Native.Exists(l => l.StartsWith("u3dScene.UnityLogMsg(\"" + start) && l.EndsWith(", \"" + type + "\")"));
         }
 
+        // The dress loops that run (X52ActorDressCtrl.CoProcessDressTask), as the engine keeps its coroutines.
+        static int DressLoops()
+        {
+            IEnumerable running = (IEnumerable)typeof(Host).GetField("s_Coroutines", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return running.Cast<object>().Count(c => c.GetType().GetField("m_Routine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c).GetType().Name.Contains("CoProcessDressTask"));
+        }
+
         // The main room as the native side opens it: common bundle, the default male body cached.
         void MainRoom()
         {
@@ -132,9 +143,11 @@ namespace X52Mobile.Tests
             Assert.Equal(90f, fig.transform.eulerAngles.y, 3);
             Send("SetActorVisible", "LX,false");
             Assert.False(fig.activeSelf);
+            X52Actor pet = Room.FindActor("Pet");
             Send("RemoveActorMain", "Pet");
             Assert.Null(GameObject.Find("Pet"));
             Assert.Null(Room.FindActor("Pet"));
+            Assert.Null(pet.GetMidActor());
         }
 
         [Fact]
@@ -278,6 +291,8 @@ namespace X52Mobile.Tests
         [Fact]
         public void Job10_SetActorPose_TurnsBonesTowardPose_ClearActorPoseStops()
         {
+            // a device whose locale writes a decimal comma reads the pose file's numbers the same
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             MainRoom();
             MainActor("LX");
             Transform arm = GameObject.Find("LX").transform.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 L UpperArm");
@@ -307,6 +322,12 @@ namespace X52Mobile.Tests
             Assert.Empty(Said("MSG_SETADORMENT_DONE"));
             Assert.Equal("104001.bpt", Avatar("LX").GetBodyParts()[4].GetBPTName());
             Assert.Null(Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear]);
+
+            // one dress loop, however often the room is left, entered and cleared
+            Send("ShowEmptyScene", null);
+            Send("ShowMainScene", null);
+            Send("ClearPendingDressTasks", null);
+            Assert.Equal(1, DressLoops());
         }
 
         [Fact]
@@ -492,10 +513,13 @@ namespace X52Mobile.Tests
         {
             MainRoom();
             MainActor("LX");
+            Send("SetAdornment", Hat("LX", 6), 10);
             Send("SetAdornment", "LX,7,6,cap01.spe," + Url("dress/cap01.spe.assetbundle"), 10);
             Assert.True(Answered("Bundle Loading Error: ", Url("dress/cap01.spe.assetbundle")));
             Assert.Contains(Err("SetAttachedSpeFromBundle.LoadDressResourceFromBundle Error: ", "cap01.spe", Url("dress/cap01.spe.assetbundle")), Native);
-            Assert.Null(Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear]);
+            // each task answered once: the hat done, the cap failed; the hat stays on
+            Assert.Equal(new List<string> { Msg("MSG_SETADORMENT_DONE", "6", "hat01.spe"), Msg("MSG_SETADORMENT_DONE", "7", "error: spe_res == null") }, Said("MSG_SETADORMENT_DONE"));
+            Assert.Equal("hat01.spe", Avatar("LX").GetAdorments()[(int)AdornmentType.HeadGear].GetADOName());
         }
 
         [Theory]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using IxteTra;
 using UnityEngine;
 using x52mobile;
@@ -101,7 +102,8 @@ namespace X52Mobile.Tests
 
             GameObject mesh = (GameObject)got["lib_mesh"];
             Assert.False(mesh.activeSelf);
-            Assert.Equal("Lib/Time", mesh.transform.GetChild(0).GetComponent<SkinnedMeshRenderer>().sharedMaterial.shader.name);
+            // its bone root, a child without a renderer, is passed over
+            Assert.Equal("Lib/Time", mesh.transform.FindChild("lib_mesh_skin").GetComponent<SkinnedMeshRenderer>().sharedMaterial.shader.name);
         }
 
         [Fact]
@@ -120,6 +122,9 @@ namespace X52Mobile.Tests
             GameObject fx = ((EffectResX52)got["lib_fx"]).EffectResObj();
             Assert.Equal("lib_fx", fx.name);
             Assert.False(fx.activeSelf);
+            // each skinned mesh takes its own bone lines
+            SkinnedMeshInfo[] skins = ((EffectResX52)got["lib_fx"]).GetBoneInfos();
+            Assert.Equal("Bip01,Bip01 Spine|Bip01;Bip01 Head|Bip01 Head", string.Join(";", skins.Select(s => string.Join(",", s.mBoneNames) + "|" + s.mRootBoneName)));
             Assert.Equal(0.5f, ((GameObject)got["lib_prefab"]).GetComponent<Light>().intensity);
             Assert.Equal(8, ((Texture)got["lib_tex"]).width);
             Assert.Equal("hello lib", ((TextAsset)got["lib_note.txt"]).text);
@@ -156,6 +161,14 @@ namespace X52Mobile.Tests
             Assert.Equal(new[] { "Bip01 Head" }, chr.mSkins[0].mBoneNames);
             Assert.Equal("Bip01 Head", chr.mSkins[0].mRootBoneName);
             Assert.Equal("lib_local_mat", BodyPartMngTools.FindAllChrsRenderer(body, false)[0].sharedMaterial.name);
+            // the material by its asset path outside Resources; a mesh that is not there is left out
+            Assert.DoesNotContain("No material asset found", Log.ToString());
+            Assert.Single(body.AllEntries[0].Chrs);
+            Assert.Contains("Error! No fbx asset found: lib/lib_none.fbx", Log.ToString());
+
+            // an action named with its text file's extension
+            ActionResourceX52 act = (ActionResourceX52)NewLoader().LoadResourceFromLocal(ActionsPath, "ui_stand_01_m.act.txt", typeof(ActionResource), false, out mError);
+            Assert.Equal("ui_stand_01_m", act.ActionData.name);
         }
 
         [Fact]
@@ -170,6 +183,11 @@ namespace X52Mobile.Tests
             Assert.Equal(new[] { "lib_note.txt: " + ResourceMngTools.ERROR_LOAD_RESOURCE_FORM_UNLOAD_BUNDLE }, errors);
             Assert.Null(loader.LoadResourceFromLocal(Bundle, "lib_note.txt", typeof(TextAsset), false, out mError));
             Assert.Equal(ResourceMngTools.ERROR_LOAD_RESOURCE_FORM_UNLOAD_BUNDLE, mError);
+
+            // a global bundle not loaded is passed over when a shader falls back to the global bundles
+            loader.AddGlobalBundle(Bundle);
+            ResourceMaker maker = (ResourceMaker)typeof(ResourceLoader).GetField("mResourceMaker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(loader);
+            Assert.Null(maker.FindShader("Lib/None"));
         }
 
         [Fact]
@@ -261,12 +279,33 @@ namespace X52Mobile.Tests
             Assert.Equal(3f, channel.GetCurrentAnimLength());
             Assert.True(fig.animation.isPlaying);
 
+            // an action without root motion turns the root channel off; it still pauses and resumes where it was
+            ActionResource noRoot = (ActionResource)NewLoader().LoadResourceFromLocal(ActionsPath, "pet_idle.act", typeof(ActionResource), false, out mError);
+            channel.SetAction(noRoot, ActionPlayType.Loop);
+            channel.SetCurrentAnimTime(0.5f);
+            channel.SetActionPaused(true);
+            channel.SetActionPaused(false);
+            Assert.Equal(0.5f, channel.GetCurrentAnimTime());
+            Assert.True(fig.animation.isPlaying);
+
             AnimationClip idleClip = ((ActionResourceX52)deco.mIdle).ActionData;
             List<DefaultResInf> dress = X52DefaultResInfos.GetIns().GetDefRes_Stripped(ResSex.MALE).Values.ToList();
             new Charactor("LX", deco, fig, dress).Release();
             Step(1);
             Assert.True(fig == null);
             Assert.Empty(dress);
+
+            // a decorator whose action did not load still releases its actor and fig
+            actions = new Dictionary<string, DefaultResInf>(actions) { { "none", new DefaultResInf("none.act", Bundle, typeof(ActionResource)) } };
+            X52ActorDecorator partial = new X52ActorDecorator("LX3", "art/role/actions/fig_male", "role", "none", "dress_stand_01", actions, NewLoader());
+            Assert.Null(partial.mAction);
+            partial.Release();
+            Step(1);
+            Assert.Null(GameObject.Find("LX3"));
+
+            // the default action tables of every sex and the pets are searched by key
+            Assert.Equal("cp_sweet_03_dancepose_f.act", X52DefaultResInfos.GetIns().GetDefResInf("cp_sweet_03_dancepose_f").mResName);
+            Assert.Equal("pet_room_hello_m.act", X52DefaultResInfos.GetIns().GetDefResInf("pet_room_hello").mResName);
             Assert.NotSame(idleClip, Resources.Load("art/role/actions/ui_stand_01_m", typeof(AnimationClip)));
         }
 

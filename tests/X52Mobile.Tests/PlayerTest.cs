@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -14,6 +15,7 @@ namespace X52Mobile.Tests
     {
         protected static readonly string DataDir = Path.GetFullPath(Path.Combine(X52Scenes.FindDataPath(), "../../tests/X52Mobile.Tests/data"));
         protected readonly StringWriter Log = new StringWriter();
+        readonly CultureInfo mCulture = CultureInfo.CurrentCulture;
 
         protected PlayerTest()
         {
@@ -32,6 +34,7 @@ namespace X52Mobile.Tests
             Host.Quit();
             Host.Reset();
             Host.Out = Console.Out;
+            CultureInfo.CurrentCulture = mCulture;
         }
 
         protected static string Url(string file)

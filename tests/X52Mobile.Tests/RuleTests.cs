@@ -88,6 +88,7 @@ namespace X52Mobile.Tests
         [InlineData("6:0.0.0 1.2.0 1.3.0 2.2.0 2.3.0|8:0.0.0 1.1.1 1.2.1 2.1.1 2.2.1", "6:0.0 1.2 2.2|8:0.0 1.2 2.2")]
         [InlineData("8:0.0.0 1.1.0 2.1.0|b:1.0.0 1.1.0 1.2.0 1.3.0", "8:0.0 1.1 2.1|b:1.0 1.1 1.2")]
         [InlineData("b:1.0.0 1.1.0|6:0.0.0 1.4.0 2.4.0", "6:0.0 1.4 2.4|b:")]
+        [InlineData("4:0.0.0 1.2.0 2.2.0|5:1.1.0 2.1.0 2.2.0", "4:0.0 1.2 2.2|5:1.1 2.2")]
         public void AvatarShowsEntriesByUpAndDownLogic(string parts, string shown)
         {
             IMidActor actor = NewActor(Spawn("fig_male"), AvatarType.AvatarX52, ActionType.ActionX52Role);
@@ -105,6 +106,12 @@ namespace X52Mobile.Tests
         static string Shown(IBodyPart part)
         {
             return string.Join(" ", ((BodyPartImpl)part).AllEntries.Where(e => e.Chrs[0].mGameObj.activeSelf).Select(e => e.side + "." + e.length));
+        }
+
+        [Fact]
+        public void RandomStringsDifferWithinOneSecond()
+        {
+            Assert.NotEqual(ResourceMngTools.RandomString(16), ResourceMngTools.RandomString(16));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using IxteTra;
 using UnityEngine;
@@ -95,6 +96,8 @@ namespace X52Mobile.Tests
         [Fact]
         public void Job12_EmptyScene_CreatesPlacesQueriesAndRemovesObjects()
         {
+            // a device whose locale writes a decimal comma: the native side's numbers and the answers keep the point
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             Load("scene_entry");
             Send("ShowEmptyScene", null);
             Send("CreateActor", "Bob,true");
@@ -105,21 +108,21 @@ namespace X52Mobile.Tests
             Transform box2 = GameObject.Find("box2").transform;
             Assert.Equal("lid", box2.GetChild(0).name);
 
-            Send("SetSceneObjPosition", "box2,1,2,3");
+            Send("SetSceneObjPosition", "box2,1.5,2,3");
             Send("SetSceneObjRotation", "box2,0,90,0");
             Send("SetSceneObjPosition", "MainShowCamera,0,1,-5");
             Send("SetSceneObjLookatPt", "MainShowCamera,1,1,-4");
-            Assert.Equal(new Vector3(1, 3, 3), box2.GetChild(0).position);
+            Assert.Equal(new Vector3(1.5f, 3, 3), box2.GetChild(0).position);
             Assert.Equal(new Vector3(0, 1, -5), Camera.main.transform.position);
             Assert.Equal(45f, Camera.main.transform.eulerAngles.y, 3);
             Native.Clear();
             Send("QueryU3DInfo", "QRY_SCENEOBJ_POSITION,box2");
             Send("QueryU3DInfo", "QRY_SCENEOBJ_ROTATION,box2");
             Send("QueryU3DInfo", "QRY_CURRENT_CAMERANAME");
-            Assert.Equal(Call("UnityQueryBack", "QRY_SCENEOBJ_POSITION", "1,2,3", ""), Native[0]);
+            Assert.Equal(Call("UnityQueryBack", "QRY_SCENEOBJ_POSITION", "1.5,2,3", ""), Native[0]);
             Assert.StartsWith("u3dScene.UnityQueryBack(\"QRY_SCENEOBJ_ROTATION\"", Native[1]);
             string[] rot = Native[1].Split('"')[3].Split(',');
-            Assert.Equal(new[] { 0f, 90f, 0f }, Array.ConvertAll(rot, r => (float)Math.Round(float.Parse(r), 3)));
+            Assert.Equal(new[] { 0f, 90f, 0f }, Array.ConvertAll(rot, r => (float)Math.Round(float.Parse(r, CultureInfo.InvariantCulture), 3)));
             Assert.Equal(Call("UnityQueryBack", "QRY_CURRENT_CAMERANAME", "MainShowCamera", ""), Native[2]);
 
             Send("SetSceneObjActive", "box2,false");
@@ -267,6 +270,7 @@ namespace X52Mobile.Tests
             Load("scene_entry");
             Send("ShowMainScene", null);
             Send("TakeAPictureAndSave", path);
+            Assert.Null(GameObject.Find("Camera").camera.targetTexture);
             byte[] png = File.ReadAllBytes(path);
             File.Delete(path);
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[0..4]);

@@ -77,6 +77,12 @@ namespace X52Mobile.Tests
             Assert.Equal(Quaternion.Slerp(Quaternion.identity, target, 0.2f).eulerAngles, holder.rotation.eulerAngles);
             Step(60);
             Assert.InRange(Math.Abs(Quaternion.Dot(holder.rotation, target)), 0.99999f, 1.00001f);
+
+            // with the character alone the holder still follows the tilt
+            Send("RemoveActorMain", "Pet");
+            Host.SetAcceleration(new Vector3(-0.5f, -0.8f, 0.2f));
+            Step(60);
+            Assert.InRange(Math.Abs(Quaternion.Dot(holder.rotation, Quaternion.Euler(0.2f * 90, 0, -0.5f * 90))), 0.99999f, 1.00001f);
         }
 
         [Fact]

@@ -84,10 +84,10 @@ namespace IxteTra
                 List<string> bnames = new List<string>();
                 string rootb = string.Empty;
 
-                foreach (string line in externInfo.Externs)
+                foreach (string line in (externInfo != null ? externInfo.Externs : new List<string>()))
                 {
                     string[] strs = line.Split(':');
-                    if (strs[0] == "Bone")
+                    if (strs[0] == "Bone" && strs[1] == ss[i].name)
                     {
                         for (int j = 2; j < strs.Length; j++)
                         {
@@ -97,7 +97,7 @@ namespace IxteTra
                             }
                         }
                     }
-                    else if (strs[0] == "RootBone")
+                    else if (strs[0] == "RootBone" && strs[1] == ss[i].name)
                     {
                         rootb = strs[2];
                     }

@@ -129,6 +129,10 @@ namespace IxteTra
             foreach(Transform sub_t in mResource.mFBXObj.transform)
             {
                 Renderer mr = sub_t.gameObject.renderer;
+                if (mr == null)
+                {
+                    continue;
+                }
 
                 MeshRendererParser parser = _CreateMeshParserFromMeshRenderer(mr);
                 parser.AssembleMeshRenderer();
@@ -162,6 +166,10 @@ namespace IxteTra
             foreach (Transform sub_t in mResource.mFBXObj.transform)
             {
                 Renderer mr = sub_t.gameObject.renderer;
+                if (mr == null)
+                {
+                    continue;
+                }
 
                 MeshRendererParser parser = _CreateMeshParserFromMeshRenderer(mr);
                 yield return mParent.StartCoroutine(parser.CoAssembleMeshRenderer());

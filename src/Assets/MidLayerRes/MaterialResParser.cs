@@ -250,7 +250,6 @@ namespace IxteTra
                 {
                     mLoadingError = MaterialParser.MATERIAL_LOADING_ERROR_NO_TEXTURE + " Texture: " + texl_desc.mResourceName;
                 }
-                mResource.SetTexture(texl_desc.mTextureUsage, texl);
             }
         } // CoAssembleMaterial() end.
     }

@@ -11,6 +11,7 @@ namespace x52mobile
     {
         protected const string CO_PROCESS_DRESSTASK_NAME = "CoProcessDressTask";
         protected UnityEngine.MonoBehaviour mMono = null;
+        protected IEnumerator mCoProcess = null;
         protected ISendUnityMessage mMsgSender = null;
         protected IResourceLoader mResourceLoader = null;
         protected X52DefaultResInfos mDefaultResources = null;
@@ -50,7 +51,8 @@ namespace x52mobile
                 mResourceLoader.OnBundleLoading += OnBundleLoading;
 
                 mMono = mono;
-                mMono.StartCoroutine(CoProcessDressTask());
+                mCoProcess = CoProcessDressTask();
+                mMono.StartCoroutine(mCoProcess);
             }
             else
             {
@@ -58,7 +60,7 @@ namespace x52mobile
 
                 if (mMono != null)
                 {
-                    mMono.StopCoroutine(CO_PROCESS_DRESSTASK_NAME);
+                    mMono.StopCoroutine(mCoProcess);
                     mMono = null;
                 }
                 mAdormentTasks.Clear();
@@ -81,7 +83,7 @@ namespace x52mobile
         {
             if (mMono != null)
             {
-                mMono.StopCoroutine(CO_PROCESS_DRESSTASK_NAME);
+                mMono.StopCoroutine(mCoProcess);
             }
             mAdormentTasks.Clear();
             mRingTasks.Clear();
@@ -90,7 +92,8 @@ namespace x52mobile
             // lets begin
             if (mMono != null)
             {
-                mMono.StartCoroutine(CoProcessDressTask());
+                mCoProcess = CoProcessDressTask();
+                mMono.StartCoroutine(mCoProcess);
             }
         }
 
@@ -532,7 +535,6 @@ namespace x52mobile
             
             if (res == null)
             {
-                SendUnityMessage("MSG_SETADORMENT_DONE", spe_task.mTaskID.ToString(), "error: spe_res == null");
                 return false;
             }
 
@@ -566,6 +568,8 @@ namespace x52mobile
             {
                 // error messag
                 SendErrorMessage("SetAttachedSpeFromBundle.LoadDressResourceFromBundle Error: ", spe_task.mDressName, spe_task.mBundlePath);
+                SendUnityMessage("MSG_SETADORMENT_DONE", spe_task.mTaskID.ToString(), "error: spe_res == null");
+                return;
             }
 
             string removed_dress_name = spe_task.GetMidActorRemovedDressName();
@@ -574,13 +578,14 @@ namespace x52mobile
             if (!spe_task.mIsRing)
             {
                 spe_task.mActor.GetAvatar().SetAdorment((AdornmentType)spe_task.mAttachedPos, res);
+                SendUnityMessage("MSG_SETADORMENT_DONE", spe_task.mTaskID.ToString(), spe_task.mDressName);
             }
             else
             {
                 spe_task.mActor.GetAvatar().SetSpeRing(spe_task.mAttachedPos, res);
+                SendUnityMessage("MSG_SETSPERING_DONE", spe_task.mTaskID.ToString(), spe_task.mDressName);
             }
 
-            SendUnityMessage("MSG_SETADORMENT_DONE", spe_task.mTaskID.ToString(), spe_task.mDressName);
             this.SendLogMessage("DressTask Done", spe_task.mDressName, "From Bundle");
 
             // release resource

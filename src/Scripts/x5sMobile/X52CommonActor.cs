@@ -36,7 +36,7 @@ namespace x52mobile
                 UnityEngine.GameObject.Destroy(mFigInstance);
                 mFigInstance = null;
             }
-            else if (mMidActor != null)
+            if (mMidActor != null)
             {
                 mMidActor.Release();
                 mMidActor = null;

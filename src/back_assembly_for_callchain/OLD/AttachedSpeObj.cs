@@ -156,7 +156,7 @@ namespace IxteTra {
             ret.transform.rotation = mEffectObj.transform.rotation;
             ret.transform.position = mEffectObj.transform.position;
 
-            if (mEffectObj.animation != null) {
+            if (mEffectObj.animation != null && mEffectObj.animation.clip != null) {
                 Animation animation = ret.AddComponent<Animation>();
                 animation.AddClip(mEffectObj.animation.clip, mEffectObj.animation.clip.name );
                 animation.clip = mEffectObj.animation.clip;

@@ -33,6 +33,14 @@ namespace IxteTra
 			}
 		}
 
+		void OnDestroy()
+		{
+			for (int i = 0; Application.isPlaying && i < mTargetMats.Length; ++i)
+			{
+				Destroy(mTargetMats[i]);
+			}
+		}
+
 		public static Material[] GetTargetMaterialFromGameObject(GameObject obj)
 		{
 			List<Material> mat_list = new List<Material>();

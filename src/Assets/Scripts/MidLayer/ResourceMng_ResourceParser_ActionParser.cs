@@ -68,7 +68,7 @@ namespace IxteTra
 
 		public override object MakeResourceFromResourcesFolder()
 		{
-			TextAsset text_asset = Resources.Load(mDesc.mResourceName, typeof(TextAsset)) as TextAsset;
+			TextAsset text_asset = Resources.Load(mDesc.mResourceName.Replace(".txt", string.Empty), typeof(TextAsset)) as TextAsset;
 			string res_path = ResourceMngTools.GetFilePath(mDesc.mResourceName);
 			
 			ACTFileInfoX52 act_info = _CreateX52ActionFileInfo(text_asset.text);

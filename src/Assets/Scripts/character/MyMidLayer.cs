@@ -95,7 +95,7 @@ namespace IxteTra
             }
             else
             {
-                this.mActiveEntrys.Add(new tEntryPair(_side,this.mMaxLen));
+                this.mActiveEntrys.Add(new tEntryPair(_side,this.GetMaxLen(_side)));
             }
         }
         protected virtual bool IsEnabledEntry(int _side, int _len)
@@ -884,6 +884,10 @@ namespace IxteTra
             {
                 this.mBillBoard.Release();
                 this.mBillBoard = null;
+            }
+            if (this.IsColorAnim && this.mMeshRenderer != null)
+            {
+                UnityEngine.Object.Destroy(this.mMeshRenderer.material);
             }
         }
         public void InitQuadNode(IxteTra.QUAD_MODE mode, Material mat, float w, float h)

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 namespace x52mobile
 {
@@ -31,8 +32,8 @@ namespace x52mobile
 				p.name = tokens[0];
 				string[] posToken = tokens[1].Split(new char[] { ',' });
 				string[] rotToken = tokens[2].Split(new char[] { ',' });
-				p.pos = new Vector3(float.Parse(posToken[0]), float.Parse(posToken[1]), float.Parse(posToken[2]));
-				p.rot = new Quaternion(float.Parse(rotToken[0]), float.Parse(rotToken[1]), float.Parse(rotToken[2]), float.Parse(rotToken[3]));
+				p.pos = new Vector3(float.Parse(posToken[0], CultureInfo.InvariantCulture), float.Parse(posToken[1], CultureInfo.InvariantCulture), float.Parse(posToken[2], CultureInfo.InvariantCulture));
+				p.rot = new Quaternion(float.Parse(rotToken[0], CultureInfo.InvariantCulture), float.Parse(rotToken[1], CultureInfo.InvariantCulture), float.Parse(rotToken[2], CultureInfo.InvariantCulture), float.Parse(rotToken[3], CultureInfo.InvariantCulture));
 				return p;
 			}
 		}

@@ -27,6 +27,8 @@ namespace x52mobile
 			DefaultResInf idleInfo = actions[idle];
 			string errMsg = string.Empty;
 			object ani = loader.LoadResourceFromLocal(actInfo.mBundlePath, actInfo.mResName, typeof(ActionResource), false, out errMsg);
+			if (errMsg != null && errMsg != string.Empty)
+				UnityEngine.Debug.Log(errMsg);
 			object idl = loader.LoadResourceFromLocal(idleInfo.mBundlePath, idleInfo.mResName, typeof(ActionResource), false, out errMsg);
 			if (errMsg != null && errMsg != string.Empty)
 				UnityEngine.Debug.Log(errMsg);
@@ -49,9 +51,11 @@ namespace x52mobile
 			mMidActor = null;
 			Object.Destroy(mGameObj);
 			mGameObj = null;
-			mAction.Release();
+			if (mAction != null)
+				mAction.Release();
 			mAction = null;
-			mIdle.Release();
+			if (mIdle != null)
+				mIdle.Release();
 			mIdle = null;
 		}
 	}

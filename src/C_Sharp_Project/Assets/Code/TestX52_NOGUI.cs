@@ -66,13 +66,18 @@ public class TestX52_NOGUI : MonoBehaviour
 			
 			WWW w = new WWW(url);
 			yield return w;
+			if(w.error != null)
+			{
+				Debug.LogError(w.error);
+				yield break;
+			}
 			
 			string l = w.text;
 			System.IO.StringReader reader = new System.IO.StringReader(l);
 			
 			List<BptTask> bpt_tasks = new List<BptTask>();
 			string line = reader.ReadLine();
-			while(!string.IsNullOrEmpty(line))
+			while(line != null)
 			{
 				string l0 = line.Replace('\\', '/');
 

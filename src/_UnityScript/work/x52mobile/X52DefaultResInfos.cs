@@ -120,6 +120,18 @@ namespace x52mobile
 			{
 				return mDefAct_Male[res_name];
 			}
+			if(mDefAct_Female.ContainsKey(res_name) == true)
+			{
+				return mDefAct_Female[res_name];
+			}
+			if(mDefAct_PetMale.ContainsKey(res_name) == true)
+			{
+				return mDefAct_PetMale[res_name];
+			}
+			if(mDefAct_PetFemale.ContainsKey(res_name) == true)
+			{
+				return mDefAct_PetFemale[res_name];
+			}
 			if(mStripped_Female.ContainsKey(res_name) == true)
 			{
 				return mStripped_Female[res_name];

@@ -80,6 +80,7 @@ namespace IxteTra
             if (mFigInstance == null)
             {
                 Debug.LogError("Avatar SetAdorment Failed: FigInstance is Null!");
+                return;
             }
             int adp_idx = (int)adp;
             // Release old
@@ -568,7 +569,7 @@ namespace IxteTra
                             }
                         }
                         // root bone case
-                        if (skm_bns[i].name == chr.mSkins[skm_idx].mRootBoneName)
+                        if (skm_bns[i] != null && skm_bns[i].name == chr.mSkins[skm_idx].mRootBoneName)
                         {
                             smr.rootBone = skm_bns[i];
                         }

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 using IxteTra;
 using x52mobile;
@@ -275,9 +276,9 @@ namespace x52mobile
                 return;
             }
 
-            float x = float.Parse(param_strs[1]);
-            float y = float.Parse(param_strs[2]);
-            float z = float.Parse(param_strs[3]);
+            float x = float.Parse(param_strs[1], CultureInfo.InvariantCulture);
+            float y = float.Parse(param_strs[2], CultureInfo.InvariantCulture);
+            float z = float.Parse(param_strs[3], CultureInfo.InvariantCulture);
 
             X52Actor act = mMainRoom.FindActor(param_strs[0]);
             if (act != null)
@@ -297,9 +298,9 @@ namespace x52mobile
                 return;
             }
 
-            float ex = float.Parse(param_strs[1]);
-            float ey = float.Parse(param_strs[2]);
-            float ez = float.Parse(param_strs[3]);    
+            float ex = float.Parse(param_strs[1], CultureInfo.InvariantCulture);
+            float ey = float.Parse(param_strs[2], CultureInfo.InvariantCulture);
+            float ez = float.Parse(param_strs[3], CultureInfo.InvariantCulture);    
             X52Actor act = mMainRoom.FindActor(param_strs[0]);
             if (act != null)
             {
@@ -418,7 +419,7 @@ namespace x52mobile
             if (actorCtrl != null)
             {
 				actorCtrl.SetUnityMessageSender(this);
-                float interpTime = float.Parse(param_strs[3]);
+                float interpTime = float.Parse(param_strs[3], CultureInfo.InvariantCulture);
                 ActionPlayType apt = param_strs[4] == "true" ? ActionPlayType.Loop : ActionPlayType.StopAfterLastFrame;
                 actorCtrl.SetActorAction(param_strs[0], param_strs[1], param_strs[2],interpTime,apt);
             }
@@ -445,7 +446,7 @@ namespace x52mobile
             if (actorCtrl != null)
             {
 				actorCtrl.SetUnityMessageSender(this);
-                Vector4 c = new Vector4(float.Parse(param_strs[1]),float.Parse(param_strs[2]),float.Parse(param_strs[3]),float.Parse(param_strs[4]));
+                Vector4 c = new Vector4(float.Parse(param_strs[1], CultureInfo.InvariantCulture),float.Parse(param_strs[2], CultureInfo.InvariantCulture),float.Parse(param_strs[3], CultureInfo.InvariantCulture),float.Parse(param_strs[4], CultureInfo.InvariantCulture));
                 actorCtrl.SetActorSkinColor(param_strs[0],c);
             }
             else
@@ -463,8 +464,8 @@ namespace x52mobile
 				actorCtrl.SetUnityMessageSender(this);
                 int meshIdx = int.Parse(param_strs[1]);
                 int subMeshIdx = int.Parse(param_strs[2]);
-                Vector4 c0 = new Vector4(float.Parse(param_strs[3]), float.Parse(param_strs[4]), float.Parse(param_strs[5]), float.Parse(param_strs[6]));
-                Vector4 c1 = new Vector4(float.Parse(param_strs[7]), float.Parse(param_strs[8]), float.Parse(param_strs[9]), float.Parse(param_strs[10]));
+                Vector4 c0 = new Vector4(float.Parse(param_strs[3], CultureInfo.InvariantCulture), float.Parse(param_strs[4], CultureInfo.InvariantCulture), float.Parse(param_strs[5], CultureInfo.InvariantCulture), float.Parse(param_strs[6], CultureInfo.InvariantCulture));
+                Vector4 c1 = new Vector4(float.Parse(param_strs[7], CultureInfo.InvariantCulture), float.Parse(param_strs[8], CultureInfo.InvariantCulture), float.Parse(param_strs[9], CultureInfo.InvariantCulture), float.Parse(param_strs[10], CultureInfo.InvariantCulture));
                 actorCtrl.SetActorDiffuseFactor(param_strs[0], meshIdx, subMeshIdx,c0,c1);
             }
             else
@@ -530,9 +531,9 @@ namespace x52mobile
             if (objCtrl != null)
             {
 				objCtrl.SetUnityMessageSender(this);
-                float x = float.Parse(param_strs[1]);
-                float y = float.Parse(param_strs[2]);
-                float z = float.Parse(param_strs[3]);
+                float x = float.Parse(param_strs[1], CultureInfo.InvariantCulture);
+                float y = float.Parse(param_strs[2], CultureInfo.InvariantCulture);
+                float z = float.Parse(param_strs[3], CultureInfo.InvariantCulture);
                 objCtrl.SetSceneObjPosition(param_strs[0], new Vector3(x,y,z));
             }
         }
@@ -544,9 +545,9 @@ namespace x52mobile
             if (objCtrl != null)
             {
 				objCtrl.SetUnityMessageSender(this);
-                float x = float.Parse(param_strs[1]);
-                float y = float.Parse(param_strs[2]);
-                float z = float.Parse(param_strs[3]);
+                float x = float.Parse(param_strs[1], CultureInfo.InvariantCulture);
+                float y = float.Parse(param_strs[2], CultureInfo.InvariantCulture);
+                float z = float.Parse(param_strs[3], CultureInfo.InvariantCulture);
                 objCtrl.SetSceneObjRotation(param_strs[0], new Vector3(x, y, z));
             }
         }
@@ -571,9 +572,9 @@ namespace x52mobile
             if (objCtrl != null)
             {
 				objCtrl.SetUnityMessageSender(this);
-                float x = float.Parse(param_strs[1]);
-                float y = float.Parse(param_strs[2]);
-                float z = float.Parse(param_strs[3]);
+                float x = float.Parse(param_strs[1], CultureInfo.InvariantCulture);
+                float y = float.Parse(param_strs[2], CultureInfo.InvariantCulture);
+                float z = float.Parse(param_strs[3], CultureInfo.InvariantCulture);
                 objCtrl.SetSceneObjLookatPt(param_strs[0], new Vector3(x, y, z));
             }
         }
@@ -583,18 +584,18 @@ namespace x52mobile
             string[] param_strs = param.Split(',');
             try
             {
-                float lookPosx = float.Parse(param_strs[0]);
-                float lookPosy = float.Parse(param_strs[1]);
-                float lookPosz = float.Parse(param_strs[2]);
+                float lookPosx = float.Parse(param_strs[0], CultureInfo.InvariantCulture);
+                float lookPosy = float.Parse(param_strs[1], CultureInfo.InvariantCulture);
+                float lookPosz = float.Parse(param_strs[2], CultureInfo.InvariantCulture);
 
-                float rotx = float.Parse(param_strs[3]);
-                float roty = float.Parse(param_strs[4]);
-                float rotz = float.Parse(param_strs[5]);
+                float rotx = float.Parse(param_strs[3], CultureInfo.InvariantCulture);
+                float roty = float.Parse(param_strs[4], CultureInfo.InvariantCulture);
+                float rotz = float.Parse(param_strs[5], CultureInfo.InvariantCulture);
 
-                float orthoSize = float.Parse(param_strs[6]);
-                float fov = float.Parse(param_strs[7]);
+                float orthoSize = float.Parse(param_strs[6], CultureInfo.InvariantCulture);
+                float fov = float.Parse(param_strs[7], CultureInfo.InvariantCulture);
 
-                float dist = float.Parse(param_strs[8]);
+                float dist = float.Parse(param_strs[8], CultureInfo.InvariantCulture);
                 int camType = int.Parse(param_strs[9]);
 
                 mSceneLogic.SetCurrentCamera(new Vector3(lookPosx, lookPosy, lookPosz), new Vector3(rotx, roty, rotz),
@@ -639,10 +640,10 @@ namespace x52mobile
             try
             {
                 float[] cls = new float[4];
-                cls[0] = float.Parse(param_strs[0]);
-                cls[1] = float.Parse(param_strs[1]);
-                cls[2] = float.Parse(param_strs[2]);
-                cls[3] = float.Parse(param_strs[3]);
+                cls[0] = float.Parse(param_strs[0], CultureInfo.InvariantCulture);
+                cls[1] = float.Parse(param_strs[1], CultureInfo.InvariantCulture);
+                cls[2] = float.Parse(param_strs[2], CultureInfo.InvariantCulture);
+                cls[3] = float.Parse(param_strs[3], CultureInfo.InvariantCulture);
 
                 mSceneLogic.SetAmbientLightColor(cls);
             }
@@ -780,7 +781,7 @@ namespace x52mobile
                     if (objCtrl1 != null)
                     {
                         Vector3 pos = objCtrl1.GetSceneObjPosition(param_strs[1]);
-                        ret = pos.x.ToString() + "," + pos.y.ToString() + "," + pos.z.ToString();
+                        ret = pos.x.ToString(CultureInfo.InvariantCulture) + "," + pos.y.ToString(CultureInfo.InvariantCulture) + "," + pos.z.ToString(CultureInfo.InvariantCulture);
                     }
                     break;
                 case "QRY_SCENEOBJ_ROTATION":
@@ -788,7 +789,7 @@ namespace x52mobile
                     if (objCtrl2 != null)
                     {
                         Vector3 rot = objCtrl2.GetSceneObjRotation(param_strs[1]);
-                        ret = rot.x.ToString() + "," + rot.y.ToString() + "," + rot.z.ToString();
+                        ret = rot.x.ToString(CultureInfo.InvariantCulture) + "," + rot.y.ToString(CultureInfo.InvariantCulture) + "," + rot.z.ToString(CultureInfo.InvariantCulture);
                     }
                     break;
                 case "QRY_WEBCAMERA_NUM":                    

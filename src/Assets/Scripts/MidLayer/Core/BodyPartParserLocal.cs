@@ -26,7 +26,7 @@ namespace IxteTra
             Object res = Resources.Load(unityPath, t);
             if (res == null)
             {
-                res = Resources.LoadAssetAtPath(unityPath, t);
+                res = Resources.LoadAssetAtPath(path, t);
             }
 
             return res;
@@ -100,6 +100,11 @@ namespace IxteTra
                     BPTFileInfo.BPTSkinInfo skin_info = fbx_descs[i];
 
                     Object bpt_fbx = LoadResourceFromLocal(skin_info.mMeshFilename, typeof(GameObject));
+                    if (bpt_fbx == null)
+                    {
+                        MidLayerTools.LogError("Error! No fbx asset found: " + skin_info.mMeshFilename);
+                        continue;
+                    }
                     GameObject edit_fbx = Object.Instantiate(bpt_fbx) as GameObject;
                     edit_fbx.name = bpt_fbx.name;
                     edit_fbx.SetActive(false);

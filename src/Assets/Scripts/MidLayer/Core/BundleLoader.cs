@@ -217,6 +217,7 @@ namespace IxteTra
 						mParent.RaiseOnBundleLoadingEvent(bundle_path, bnd_cached, 100, null);
 					}
 				}
+				www.Dispose();
 			}
 
 

@@ -68,7 +68,7 @@ namespace x52mobile
 
         public void StartLoadCommonBundle(string path)
         {
-            if (!mIsDefaultFXStartLoad)
+            if (!mIsDefaultFXStartLoad && mRscLoader != null)
             {
                 TriggerLog("Start Loading DefaultFX Bundle",  this.mDefResInfos.GetDefaultFXBundlePath(), string.Empty);
 
@@ -195,14 +195,14 @@ namespace x52mobile
                 ResourceCache.UnUseCachedResource(s.mResName, true);
             }
 
+            TriggerLog("ReleaseDefaultRes", this.mLoadedRes.Count.ToString(), string.Empty);
+
             this.mLoadedRes.Clear();
             this.mLoadedBundles.Clear();
             this.mLoadingBundles.Clear();
 
             mbDefaultBundleLoaded = false;
             mbDefaultResLoaded = false;
-
-            TriggerLog("ReleaseDefaultRes", this.mLoadedRes.Count.ToString(), string.Empty);
         }
 
         public void Release()
@@ -265,8 +265,9 @@ namespace x52mobile
             {
                 TriggerErrorMsg("MSG_BUNDLE_LOADING_ERROR", "bundleName: " + bundleName + " error: " + error, string.Empty);
                 mCommonBundle.Remove(bundleName);
-                mLoadingBundles.Remove(bundleName);
-                return;
+                if (!mLoadingBundles.Remove(bundleName) || mLoadingBundles.Count != 0 || mLoadedBundles.Count == 0)
+                    return;
+                mbDefaultBundleLoaded = true;
             }
 
             CheckDefaultFXBundleLoaded(bundleName);

@@ -35,12 +35,14 @@ namespace x52mobile
                 DefaultResLoader defRscLoader = ResourceLoaderObj.GetComponent<DefaultResLoader>();
                 if (defRscLoader == null)
                 {
+                    mIsEnterRoom = false;
                     return;
                 }
 
                 IResourceLoader rscLoader = defRscLoader.GetResourceLoader();
                 if (rscLoader == null)
                 {
+                    mIsEnterRoom = false;
                     return;
                 }
 

@@ -117,7 +117,7 @@ public string[] GetGlobalBundle()
         error = null;
         
         if(bundle_pathname != null && bundle_pathname.ToLower().Contains("resources/")) { // 2.from Resources folder
-            string res_folder = bundle_pathname.Substring(bundle_pathname.IndexOf('/') + 1);
+            string res_folder = bundle_pathname.Substring(bundle_pathname.ToLower().IndexOf("resources/") + "resources/".Length);
             return mResourceMaker.LoadResourceFromResFolder(res_folder + "/" + name, type, out error);
         }
 

@@ -49,11 +49,14 @@ public class ResourceMaker {
             foreach(string Bundle in Bundles)
             {
                 AssetBundle package = mParent.BundleLoader.GetLoadedBundle(Bundle);
+                if(package == null)
+                {
+                    continue;
+                }
                 GreatLoverPeace = package.Load(ShaderName, typeof(Shader)) as Shader;
                 if(GreatLoverPeace == null)
                 {
-                    ShaderName = ShaderName.Substring(ShaderName.LastIndexOf('/') + 1);
-                    GreatLoverPeace = package.Load(ShaderName, typeof(Shader)) as Shader;
+                    GreatLoverPeace = package.Load(ShaderName.Substring(ShaderName.LastIndexOf('/') + 1), typeof(Shader)) as Shader;
                 }
                 
                 if(GreatLoverPeace != null)

@@ -120,9 +120,10 @@ public class ResourceMngTools {
         return RESOURCE_TYPE_UNKNOWN;
     }
     // ---------for string
+    static System.Random sRandom = new System.Random();
     public static string RandomString(int len)
     {
-        System.Random r = new System.Random((int)Time.realtimeSinceStartup);
+        System.Random r = sRandom;
         char[] s = new char[len];
         for(int i = 0; i < len; ++i)s[i] = (char)r.Next(97,97 + 26);
         return new string(s);
@@ -132,7 +133,7 @@ public class ResourceMngTools {
         string Result = Path.Replace('\\','/');
         int npos = Result.LastIndexOf('/');
         Result = Result.Substring(npos + 1);
-        if(!WithSuffix)
+        if(!WithSuffix && Result.LastIndexOf('.') >= 0)
         {
             Result = Result.Substring(0,Result.LastIndexOf('.'));
         }
@@ -147,7 +148,7 @@ public class ResourceMngTools {
     public static string RemoveSuffix(string path)
     {
         int s = path.LastIndexOf ('.');
-        string res = path.Substring (0, s);
+        string res = s < 0 ? path : path.Substring (0, s);
         return res;
     }
 
@@ -165,7 +166,7 @@ public class ResourceMngTools {
         if( FullPath.Length ==0 )
             return FullPath;
         string url = FullPath.ToLower();
-        return url.Substring(url.IndexOf("assets/"));
+        return url.IndexOf("assets/") < 0 ? url : url.Substring(url.IndexOf("assets/"));
     }
 
     public static string GetFileString(string Path) {

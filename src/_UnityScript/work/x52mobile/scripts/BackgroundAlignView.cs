@@ -126,8 +126,11 @@ public class BackGroundAlignView : MonoBehaviour
         if (mScreenW != Screen.width ||
             mScreenH != Screen.height)
         {
+            Mesh old_mesh = mMesh;
             mMesh = CreateQuadMesh();
+            mMesh.uv = old_mesh.uv;
             mMeshFilter.mesh = mMesh;
+            Destroy(old_mesh);
 
             mScreenW = Screen.width;
             mScreenH = Screen.height;

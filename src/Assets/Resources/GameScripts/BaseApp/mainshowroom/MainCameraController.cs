@@ -213,7 +213,7 @@ namespace x52mobile
 
         void Start()
         {
-            if (CameraTarget.gameObject.rigidbody)
+            if (CameraTarget && CameraTarget.gameObject.rigidbody)
                 CameraTarget.gameObject.rigidbody.freezeRotation = true;
 
             UpdateCamera();

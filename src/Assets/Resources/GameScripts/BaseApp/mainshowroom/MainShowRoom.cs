@@ -112,6 +112,7 @@ namespace x52mobile
                 SetResourceLoader(DefResLoader.GetResourceLoader());
                 if (mResourceLoader == null)
                 {
+                    mIsEnterRoom = false;
                     return;
                 }
 
@@ -177,7 +178,7 @@ namespace x52mobile
 
                 mFingerRotateObject.transform.parent = mGyroscopeRotateObject.transform;
             }
-            else if (hasPet && hasChar && (!mChars[0].IsActive()))
+            else if (hasPet && (!hasChar || !mChars[0].IsActive()))
             {
                 mFingerRotateObject.transform.parent = null;
                 mGyroscopeRotateObject.transform.position = new Vector3(0, mPets[0].GetCenterPosition().y, 0);
@@ -277,11 +278,13 @@ namespace x52mobile
 
             //还原主摄像机
             mainCamera.targetTexture = null;
+            bgCamera.targetTexture = null;
             RenderTexture.active = null;
             GameObject.Destroy(rt);
 
             //将2D贴图编码成png，并保存到硬盘
             byte[] imgBytes = shotTexture.EncodeToPNG();
+            GameObject.Destroy(shotTexture);
             string imgPath = Application.dataPath + "/Screenshot.png";
             if(savePath != string.Empty)
             {
@@ -321,7 +324,7 @@ namespace x52mobile
             Quaternion acceleQua = Quaternion.Euler(acceleVec);
 
             //将四元数定义的旋转应用于物体
-            if (mGyroscopeRotateObject != null && mChars.Count > 0 && mPets.Count > 0)
+            if (mGyroscopeRotateObject != null && (mChars.Count > 0 || mPets.Count > 0))
             {
                 mGyroscopeRotateObject.transform.rotation = Quaternion.Slerp(mGyroscopeRotateObject.transform.rotation, acceleQua, 0.2f);
             }
