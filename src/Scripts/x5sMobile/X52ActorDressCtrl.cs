@@ -9,7 +9,6 @@ namespace x52mobile
 {
     public class X52ActorDressCtrl
     {
-        protected const string CO_PROCESS_DRESSTASK_NAME = "CoProcessDressTask";
         protected UnityEngine.MonoBehaviour mMono = null;
         protected IEnumerator mCoProcess = null;
         protected ISendUnityMessage mMsgSender = null;

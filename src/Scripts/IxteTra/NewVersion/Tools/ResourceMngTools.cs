@@ -166,7 +166,8 @@ public class ResourceMngTools {
         if( FullPath.Length ==0 )
             return FullPath;
         string url = FullPath.ToLower();
-        return url.IndexOf("assets/") < 0 ? url : url.Substring(url.IndexOf("assets/"));
+        int npos = url.IndexOf("assets/");
+        return npos < 0 ? url : url.Substring(npos);
     }
 
     public static string GetFileString(string Path) {
