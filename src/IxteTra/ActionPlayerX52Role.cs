@@ -167,7 +167,7 @@ namespace IxteTra
                 return;
             }
 
-            string neo_tail, neo_headup;
+            string neo_tail, neo_action_tail;
 
             // when channel.index == 1, always set root_action too.
             if (channel.GetChannelIndex() == 1)
@@ -201,18 +201,18 @@ namespace IxteTra
             if (action.ActionData != null)
             {
                 _FlushChannelAnimationState(action.ActionData, channel);
-                neo_headup = channel.StateQueue.Tail;
+                neo_action_tail = channel.StateQueue.Tail;
                 switch (channel.TransitionMode)
                 {
                     case ActionTransitionMode.CrossFade:
                     case ActionTransitionMode.CrossFadeFixFoot:
                         {
-                            mU3DAnimation.CrossFade(neo_headup, channel.TransitionTime);
+                            mU3DAnimation.CrossFade(neo_action_tail, channel.TransitionTime);
                         }
                         break;
                     case ActionTransitionMode.None:
                         {
-                            mU3DAnimation.Play(neo_headup);
+                            mU3DAnimation.Play(neo_action_tail);
                         }
                         break;
                 }

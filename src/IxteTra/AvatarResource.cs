@@ -34,15 +34,15 @@ namespace IxteTra
                     mActionDataInfo = actionInfo;
                 }
             }
-            XmlNodeList xmlNodeList = root.SelectNodes("ExclusiveRootBone");
-            if (xmlNodeList.Count == 0)
+            XmlNodeList exclusiveList = root.SelectNodes("ExclusiveRootBone");
+            if (exclusiveList.Count == 0)
                 return;
-            int num = 0;
-            this.mExculsiveNames = new string[xmlNodeList.Count];
-            foreach (XmlNode xmlNode in xmlNodeList)
+            int index = 0;
+            this.mExculsiveNames = new string[exclusiveList.Count];
+            foreach (XmlNode exclusiveNode in exclusiveList)
             {
-                this.mExculsiveNames[num] = xmlNode.Attributes["Name"].Value;
-                ++num;
+                this.mExculsiveNames[index] = exclusiveNode.Attributes["Name"].Value;
+                ++index;
             }
         }
 

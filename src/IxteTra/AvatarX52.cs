@@ -922,17 +922,17 @@ namespace IxteTra
             gender = bpt_node.Attributes["Gender"].Value;
             string h = bpt_node.Attributes["Height"].Value;
             int.TryParse(h, out height);
-            System.Xml.XmlNodeList etorys = bpt_node.SelectNodes("BodypartEntry");            
-            entrys = new EntryInfo[etorys.Count];
+            System.Xml.XmlNodeList entry_nodes = bpt_node.SelectNodes("BodypartEntry");            
+            entrys = new EntryInfo[entry_nodes.Count];
             int et_idx = 0;
-            foreach (System.Xml.XmlNode etory in etorys)
+            foreach (System.Xml.XmlNode entry_node in entry_nodes)
             {
                 EntryInfo bpie = new EntryInfo();   
-                bpie.side = etory.Attributes["Side"].Value;
-                bpie.fat = etory.Attributes["FatNess"].Value;
-                bpie.len = etory.Attributes["LengthType"].Value;
+                bpie.side = entry_node.Attributes["Side"].Value;
+                bpie.fat = entry_node.Attributes["FatNess"].Value;
+                bpie.len = entry_node.Attributes["LengthType"].Value;
 
-                System.Xml.XmlNodeList skins = etory.SelectNodes("Skin");
+                System.Xml.XmlNodeList skins = entry_node.SelectNodes("Skin");
                 bpie.mSkins = new BPTSkinInfo[skins.Count];
                 bpie.type = type;
                 int skin_idx = 0;

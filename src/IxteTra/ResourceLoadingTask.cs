@@ -8,8 +8,8 @@ public class ResourceLoadingTask {
 	public Type resource_type;
 	public bool cancel;
 	
-	public ResourceLoadingTask(string budvurl, string res_name, Type type) {
-		bundle_vpath = budvurl;
+	public ResourceLoadingTask(string bundlepath, string res_name, Type type) {
+		bundle_vpath = bundlepath;
 		resource_name = res_name;
 		resource_type = type;
 	}

@@ -42,8 +42,8 @@ public class ResourceMaker {
     // fallback lookup in the global bundles when Shader.Find() fails
     public Shader FindShader(string ShaderName)
     {
-        Shader GreatLoverPeace = Shader.Find(ShaderName);
-        if(GreatLoverPeace == null)
+        Shader shader = Shader.Find(ShaderName);
+        if(shader == null)
         {
             var Bundles = mParent.GetGlobalBundle();
             foreach(string Bundle in Bundles)
@@ -53,24 +53,24 @@ public class ResourceMaker {
                 {
                     continue;
                 }
-                GreatLoverPeace = package.Load(ShaderName, typeof(Shader)) as Shader;
-                if(GreatLoverPeace == null)
+                shader = package.Load(ShaderName, typeof(Shader)) as Shader;
+                if(shader == null)
                 {
-                    GreatLoverPeace = package.Load(ShaderName.Substring(ShaderName.LastIndexOf('/') + 1), typeof(Shader)) as Shader;
+                    shader = package.Load(ShaderName.Substring(ShaderName.LastIndexOf('/') + 1), typeof(Shader)) as Shader;
                 }
                 
-                if(GreatLoverPeace != null)
+                if(shader != null)
                 {
                     break;
                 }
             }
             
-            if(GreatLoverPeace == null)
+            if(shader == null)
             {
                 MidLayerTools.LogError("Shader [" + ShaderName + "] Not Found in Global Bundles");
             }
         }
-        return GreatLoverPeace;
+        return shader;
     }
 
     // common method for ResourceParser to load resource from Resources folder

@@ -19,7 +19,7 @@ namespace x52mobile
 		private void Start()
 		{}
 
-		private void OnDestory()
+		private void OnDestroy()
 		{}
 
 		public void SetResourceLoader(IResourceLoader loader)
@@ -294,9 +294,9 @@ namespace x52mobile
 		void LateUpdate()
 		{
 			// for editor!!
-			foreach(IX52Actor axt in mX52Actors.Values)
+			foreach(IX52Actor x52actor in mX52Actors.Values)
 			{
-				axt.GetMidActor().LateUpdate(Time.deltaTime);
+				x52actor.GetMidActor().LateUpdate(Time.deltaTime);
 			}
 		}
 	}

@@ -198,7 +198,7 @@ namespace x52mobile
 
             if (tasklist.Count > 0)
             {
-                g.mTaskGroups = tasklist.ToArray();
+                g.mTasks = tasklist.ToArray();
                 SendLogMessage("Add GroupTask", str_slist, string.Empty);
                 mBodyPartTaskGroups.Enqueue(g);
             }
@@ -345,17 +345,17 @@ namespace x52mobile
                 case "pending":
                     {
                         // process all pending dress tasks in the group
-                        for (int i = 0; i < group_task.mTaskGroups.Length; ++i)
+                        for (int i = 0; i < group_task.mTasks.Length; ++i)
                         {
-                            ProcessPendingDressTask(group_task.mTaskGroups[i], is_ondressed, is_setfromcache);
+                            ProcessPendingDressTask(group_task.mTasks[i], is_ondressed, is_setfromcache);
                         }
                         break;
                     }
                 case "loaded":
                     {
-                        for (int i = 0; i < group_task.mTaskGroups.Length; ++i)
+                        for (int i = 0; i < group_task.mTasks.Length; ++i)
                         {
-                            X52DressTask task = group_task.mTaskGroups[i];
+                            X52DressTask task = group_task.mTasks[i];
                             if (task.mTaskState != "loaded")
                             {
                                 continue;
@@ -431,9 +431,9 @@ namespace x52mobile
             }
 
             X52DressTaskGroup group_task = queue.Peek();
-            for (int i = 0; i < group_task.mTaskGroups.Length; ++i)
+            for (int i = 0; i < group_task.mTasks.Length; ++i)
             {
-                X52DressTask task = group_task.mTaskGroups[i];
+                X52DressTask task = group_task.mTasks[i];
 
                 if (task.mBundlePath == bundle_pathname)
                 {
@@ -671,19 +671,19 @@ namespace x52mobile
 
         public void RemoveBodyPartFromMidActor(int pos, IMidActor mactor)
         {
-            X52DressTask spe_task = new X52DressTask();
-            spe_task.mDressName = string.Empty;
-            spe_task.mBundlePath = string.Empty;
-            spe_task.mAttachedPos = pos;
-            spe_task.mActor = mactor;
-            spe_task.mDressType = ".bpt";
+            X52DressTask bpt_task = new X52DressTask();
+            bpt_task.mDressName = string.Empty;
+            bpt_task.mBundlePath = string.Empty;
+            bpt_task.mAttachedPos = pos;
+            bpt_task.mActor = mactor;
+            bpt_task.mDressType = ".bpt";
 
             // release resource
-            string removed_dress_name = spe_task.GetMidActorRemovedDressName();
-            string removed_dress_base = X52DressTaskHelper.GetBaseResourceName(removed_dress_name, spe_task.mDressType);
+            string removed_dress_name = bpt_task.GetMidActorRemovedDressName();
+            string removed_dress_base = X52DressTaskHelper.GetBaseResourceName(removed_dress_name, bpt_task.mDressType);
             ReleaseUnDressedResource(removed_dress_name, removed_dress_base);
 
-            spe_task.mActor.GetAvatar().RemoveBodyPart(pos);
+            bpt_task.mActor.GetAvatar().RemoveBodyPart(pos);
         }
 
         protected void SendUnityMessage(string msg, string param1, string param2)

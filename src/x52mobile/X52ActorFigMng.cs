@@ -51,12 +51,12 @@ namespace x52mobile
 		/// </param>
 		public static GameObject SpawnFigInstance(string inst_name, EActorGender gender, bool isPet)
 		{
-			GameObject tryget = null;
+			GameObject fig_inst = null;
 			if (isPet == true)
 			{
 				if (sPetFigRes != null)
 				{
-					tryget = GameObject.Instantiate(sPetFigRes) as GameObject;
+					fig_inst = GameObject.Instantiate(sPetFigRes) as GameObject;
 				}
 			}
 			else
@@ -66,13 +66,13 @@ namespace x52mobile
 				case EActorGender.Female:
 					if (sFemaleFigRes != null)
 					{
-						tryget = GameObject.Instantiate(sFemaleFigRes) as GameObject;
+						fig_inst = GameObject.Instantiate(sFemaleFigRes) as GameObject;
 					}
 					break;
 				case EActorGender.Male:
 					if (sMaleFigRes != null)
 					{
-						tryget = GameObject.Instantiate(sMaleFigRes) as GameObject;
+						fig_inst = GameObject.Instantiate(sMaleFigRes) as GameObject;
 					}
 					break;
 				default :
@@ -81,12 +81,12 @@ namespace x52mobile
 				}
 			}
 			
-			if (tryget != null)
+			if (fig_inst != null)
 			{
-				tryget.name = inst_name;
+				fig_inst.name = inst_name;
 			}
 
-			return tryget;
+			return fig_inst;
 		}
 		
 	}

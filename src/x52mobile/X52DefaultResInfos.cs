@@ -250,12 +250,12 @@ namespace x52mobile
 
 		protected void GetBundlesFromResInf(Dictionary<string, DefaultResInf> infos, List<string> outList)
 		{
-			foreach (DefaultResInf endInf in infos.Values)
+			foreach (DefaultResInf inf in infos.Values)
 			{
-				if (endInf.mBundlePath.Length == 0 || endInf.mResName.Length == 0) continue;
-				if (!outList.Contains(endInf.mBundlePath))
+				if (inf.mBundlePath.Length == 0 || inf.mResName.Length == 0) continue;
+				if (!outList.Contains(inf.mBundlePath))
 				{
-					outList.Add(endInf.mBundlePath);
+					outList.Add(inf.mBundlePath);
 				}
 
 			}

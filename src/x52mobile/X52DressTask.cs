@@ -128,7 +128,7 @@ namespace x52mobile
 	/// </summary>
 	public class X52DressTaskGroup
 	{
-		public X52DressTask[]	mTaskGroups = new X52DressTask[0];
+		public X52DressTask[]	mTasks = new X52DressTask[0];
 		public int 				mGroupID = -1;
 
 		public int				mGCStamp = 0;
@@ -137,29 +137,29 @@ namespace x52mobile
 		{
 			int finished = 0;
 			int done = 0;
-			for(int i=0; i<mTaskGroups.Length; i++)
+			for(int i=0; i<mTasks.Length; i++)
 			{
 				// current task loading.. whatever
-				if(mTaskGroups[i].mTaskState == X52DressTaskHelper.TASK_STATE_LOADING)
+				if(mTasks[i].mTaskState == X52DressTaskHelper.TASK_STATE_LOADING)
 				{
 					return X52DressTaskHelper.TASK_STATE_LOADING;
 				}
-				if(mTaskGroups[i].mTaskState == X52DressTaskHelper.TASK_STATE_LOADED || mTaskGroups[i].mTaskState == X52DressTaskHelper.TASK_STATE_DONE)
+				if(mTasks[i].mTaskState == X52DressTaskHelper.TASK_STATE_LOADED || mTasks[i].mTaskState == X52DressTaskHelper.TASK_STATE_DONE)
 				{
 					finished++;
 				}
-				if(mTaskGroups[i].mTaskState == X52DressTaskHelper.TASK_STATE_DONE)
+				if(mTasks[i].mTaskState == X52DressTaskHelper.TASK_STATE_DONE)
 				{
 					done++;
 				}
 			}
 			// all done
-			if(done == mTaskGroups.Length)
+			if(done == mTasks.Length)
 			{
 				return X52DressTaskHelper.TASK_STATE_DONE;
 			}
 			// all load
-			if(finished == mTaskGroups.Length)
+			if(finished == mTasks.Length)
 			{
 				return X52DressTaskHelper.TASK_STATE_LOADED;
 			}
@@ -295,9 +295,9 @@ namespace x52mobile
 		{
 			foreach(X52DressTaskGroup group in group_queue)
 			{
-				for(int i=0; i<group.mTaskGroups.Length; i++)
+				for(int i=0; i<group.mTasks.Length; i++)
 				{
-					X52DressTask task = group.mTaskGroups[i];
+					X52DressTask task = group.mTasks[i];
 					if(task.mDressName == bundle_path || task.mBaseDressName == bundle_path)
 					{
 						return true;

@@ -61,18 +61,18 @@ namespace x52mobile
 			{
 				return;
 			}
-			List<LoadStaticSceneObjTask> remain_task = new List<LoadStaticSceneObjTask>();
+			List<LoadStaticSceneObjTask> loaded_tasks = new List<LoadStaticSceneObjTask>();
 			for(int i=0; i<mStaticObjTasks.Count; i++)
 			{
 				LoadStaticSceneObjTask obj_task = mStaticObjTasks[i];
 				if(obj_task.mBundleName == bundle_pathname)
 				{
-					remain_task.Add(obj_task);
+					loaded_tasks.Add(obj_task);
 				}
 			}
-			for(int i=0; i<remain_task.Count; i++)
+			for(int i=0; i<loaded_tasks.Count; i++)
 			{
-				LoadStaticSceneObjTask obj_task = remain_task[i];
+				LoadStaticSceneObjTask obj_task = loaded_tasks[i];
 				CreateStaticObjectFromBundle(obj_task);
 				mStaticObjTasks.Remove(obj_task);
 			}
@@ -89,9 +89,9 @@ namespace x52mobile
 			{
 				return false;
 			}
-			GameObject tryget = GameObject.Instantiate(obj_prefab) as GameObject;
-			tryget.name = obj_task.mObjectName;
-			obj_task.mSceneObj.SetNewGameObj(obj_task.mResourceName, tryget);
+			GameObject obj_inst = GameObject.Instantiate(obj_prefab) as GameObject;
+			obj_inst.name = obj_task.mObjectName;
+			obj_task.mSceneObj.SetNewGameObj(obj_task.mResourceName, obj_inst);
 
 			X52PrefabRes pref_res = new X52PrefabRes(obj_task.mResourceName, string.Empty, obj_prefab, null);
 			ResourceCache.AddResource(obj_task.mResourceName, pref_res, ResourceCache.ADDCACHE_OP.ADD_AND_USE);
@@ -106,9 +106,9 @@ namespace x52mobile
 			{
 				IxteTra.PrefabRes pref_res = cache_res.GetResourceObj<IxteTra.PrefabRes>();
 				IxteTra.X52PrefabRes pr_res = pref_res as IxteTra.X52PrefabRes;
-				GameObject tryget = GameObject.Instantiate(pr_res.GetPrefabRes()) as GameObject;
-				tryget.name = obj_task.mObjectName;
-				obj_task.mSceneObj.SetNewGameObj(obj_task.mResourceName, tryget);
+				GameObject obj_inst = GameObject.Instantiate(pr_res.GetPrefabRes()) as GameObject;
+				obj_inst.name = obj_task.mObjectName;
+				obj_task.mSceneObj.SetNewGameObj(obj_task.mResourceName, obj_inst);
 				return true;
 			}
 

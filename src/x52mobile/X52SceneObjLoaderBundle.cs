@@ -16,9 +16,9 @@ namespace x52mobile
 				Debug.LogError("CreateStaticObjectFromBundle failed: " + obj_task.mResourceName + " " + error);
 				return;
 			}
-			GameObject tryget = GameObject.Instantiate(obj_prefab) as GameObject;
-			tryget.name = obj_task.mObjectName;
-			obj_task.mSceneObj.SetNewGameObj(obj_task.mResourceName, tryget);
+			GameObject obj_inst = GameObject.Instantiate(obj_prefab) as GameObject;
+			obj_inst.name = obj_task.mObjectName;
+			obj_task.mSceneObj.SetNewGameObj(obj_task.mResourceName, obj_inst);
 
 			X52PrefabRes pref_res = new X52PrefabRes(obj_task.mResourceName, obj_task.mBundleName, obj_prefab, mResourceLoader);
 			ResourceCache.AddResource(obj_task.mResourceName, pref_res, ResourceCache.ADDCACHE_OP.ADD_AND_USE);

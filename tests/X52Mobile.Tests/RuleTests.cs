@@ -23,7 +23,7 @@ namespace X52Mobile.Tests
         public void DressTaskGroupStateFollowsItsTasks(string states, string expected)
         {
             X52DressTaskGroup group = new X52DressTaskGroup();
-            group.mTaskGroups = states.Split(',').Select(s => new X52DressTask { mTaskState = s }).ToArray();
+            group.mTasks = states.Split(',').Select(s => new X52DressTask { mTaskState = s }).ToArray();
             Assert.Equal(expected, group.GetTaskGroupState());
         }
 

@@ -114,9 +114,9 @@ namespace IxteTra
             UnityEngine.Object orgEffect = mTargetBundle.Load(mDesc.mResourceName, typeof(GameObject));
             GameObject insEffect = GameObject.Instantiate(orgEffect) as GameObject;
             insEffect.name = orgEffect.name;
-            bool t = false;
-            SetMaterialShader(insEffect, ref t);
-            mResource = new EffectResX52(mDesc.mResourceName, mDesc.mBundlePath, insEffect,GetSkinBones(insEffect),t,mParent.GetResourceLoader());
+            bool ShareSkeleton = false;
+            SetMaterialShader(insEffect, ref ShareSkeleton);
+            mResource = new EffectResX52(mDesc.mResourceName, mDesc.mBundlePath, insEffect,GetSkinBones(insEffect),ShareSkeleton,mParent.GetResourceLoader());
             return mResource;
         }
 

@@ -66,7 +66,7 @@ namespace IxteTra
                 mShaderDesc.mU3DShaderID = material_info.mShaderName;
                 mShaderDesc.mBundlePath = shaderPrefix;
             }
-            else if(material_info.mShaderName!=null)//get alpha Material with local shazer.
+            else if(material_info.mShaderName!=null)//get alpha Material with local shader.
             {
                 mShaderDesc = new ParsedShaderDesc(material_info.mShaderName);
                 mShaderDesc.mU3DShaderID = material_info.mShaderName;

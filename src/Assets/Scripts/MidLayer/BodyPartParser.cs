@@ -71,9 +71,9 @@ namespace IxteTra
 		{
 			//声明变量
 			GameObject bptdata = (GameObject)mTargetBundle.Load(mDesc.mResourceName, typeof(GameObject));
-			GameObject Bt = (GameObject)(GameObject.Instantiate(bptdata));
-			Bt.name = bptdata.name;
-			ExternInfo info = Bt.GetComponentInChildren<ExternInfo>();
+			GameObject NewObj = (GameObject)(GameObject.Instantiate(bptdata));
+			NewObj.name = bptdata.name;
+			ExternInfo info = NewObj.GetComponentInChildren<ExternInfo>();
 
 			XmlDocument bpt_xml = ResourceMngTools.StringToXml(info.Content);
 
@@ -87,12 +87,12 @@ namespace IxteTra
 			{
 				//取得骨架肌肉信息
 				BPTFileInfo.EntryInfo entry_info = bptinfo.entrys[i];
-				BodyPartEntry entry = _CreateBodyPartEntry(Bt, entry_info);
+				BodyPartEntry entry = _CreateBodyPartEntry(NewObj, entry_info);
 
 				bpt_res.Org.AddBodyPareEntry(entry);
 			}
 
-			GameObject.Destroy(Bt);
+			GameObject.Destroy(NewObj);
 
 			return mResource;
 		}
@@ -171,14 +171,14 @@ namespace IxteTra
 				}
 			}
 
-			ExternInfo Ite = Obj.GetComponentInChildren<ExternInfo>();
+			ExternInfo externInfo = Obj.GetComponentInChildren<ExternInfo>();
 			List<SkinnedMeshInfo> Infos = new List<SkinnedMeshInfo>();
 			foreach (string Skin in SkinList)
 			{
 				SkinnedMeshInfo SMInfo = new SkinnedMeshInfo();
 				List<string> BoneArray = new List<string>();
 				string rootBoneName = string.Empty;
-				foreach (string Ex in Ite.Externs)
+				foreach (string Ex in externInfo.Externs)
 				{
 					string[] ExArray = Ex.Split(':');
 					if (ExArray[1] == Skin)

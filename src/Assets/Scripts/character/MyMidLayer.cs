@@ -137,27 +137,27 @@ namespace IxteTra
         }
         public virtual int GetMaxLen(int side)
         {
-            int num = 0;
+            int maxLen = 0;
             foreach (BodyPartEntry current in this.mEntrys)
             {
-                if (current.side == side && current.length > num)
+                if (current.side == side && current.length > maxLen)
                 {
-                    num = current.length;
+                    maxLen = current.length;
                 }
             }
-            return num;
+            return maxLen;
         }
         public virtual int GetMaxFat(int side)
         {
-            int num = 0;
+            int maxFat = 0;
             foreach (BodyPartEntry current in this.mEntrys)
             {
-                if (current.side == side && current.fatness > num)
+                if (current.side == side && current.fatness > maxFat)
                 {
-                    num = current.fatness;
+                    maxFat = current.fatness;
                 }
             }
-            return num;
+            return maxFat;
         }
         public virtual void SetSkinColor(Vector4 color)
         {
@@ -344,18 +344,18 @@ namespace IxteTra
                 {
                     continue;
                 }
-                string text2 = "{";
-                text2 = text2 + skinnedMeshRenderer.gameObject.name + ":";
+                string entryInfo = "{";
+                entryInfo = entryInfo + skinnedMeshRenderer.gameObject.name + ":";
                 if (!skinnedMeshRenderer.gameObject.activeInHierarchy || !skinnedMeshRenderer.gameObject.activeSelf)
                 {
-                    text2 += "hide";
+                    entryInfo += "hide";
                 }
                 else
                 {
-                    text2 = text2 + "mesh-" + ((skinnedMeshRenderer.sharedMesh == null) ? "no_mesh" : skinnedMeshRenderer.sharedMesh.name);
+                    entryInfo = entryInfo + "mesh-" + ((skinnedMeshRenderer.sharedMesh == null) ? "no_mesh" : skinnedMeshRenderer.sharedMesh.name);
                 }
-                text2 += "};";
-                text += text2;
+                entryInfo += "};";
+                text += entryInfo;
             }
             return text;
         }
@@ -366,70 +366,70 @@ namespace IxteTra
             {
                 text += "\t";
             }
-            string text2 = o.name;
-            string text3 = o.activeInHierarchy ? "show" : "hide";
-            string text4 = "no renderer";
+            string objName = o.name;
+            string activeInfo = o.activeInHierarchy ? "show" : "hide";
+            string rendererInfo = "no renderer";
             if (o.renderer != null)
             {
                 if (o.renderer is SkinnedMeshRenderer)
                 {
-                    text4 = "skin:";
+                    rendererInfo = "skin:";
                     if (!o.renderer.enabled)
                     {
-                        text4 = "skin:-disabled";
+                        rendererInfo = "skin:-disabled";
                     }
                     else if (!o.renderer.isVisible)
                     {
-                        text4 = "skin:-invisible";
+                        rendererInfo = "skin:-invisible";
                     }
                 }
                 else
                 {
-                    text4 = "no skin renderer " + o.renderer.ToString();
+                    rendererInfo = "no skin renderer " + o.renderer.ToString();
                 }
             }
-            string text5 = "no mesh";
-            if (text4.Contains("skin:"))
+            string meshInfo = "no mesh";
+            if (rendererInfo.Contains("skin:"))
             {
                 Mesh sharedMesh = (o.renderer.renderer as SkinnedMeshRenderer).sharedMesh;
                 if (sharedMesh != null)
                 {
-                    text5 = "mesh-" + sharedMesh.name;
+                    meshInfo = "mesh-" + sharedMesh.name;
                 }
                 else
                 {
-                    text5 = "mesh == null";
+                    meshInfo = "mesh == null";
                 }
             }
-            string text6 = "no mat";
-            if (text4.Contains("skin:"))
+            string matInfo = "no mat";
+            if (rendererInfo.Contains("skin:"))
             {
-                text6 = ((o.renderer.sharedMaterial == null) ? "mat == null" : ("mat-" + o.renderer.sharedMaterial.name));
+                matInfo = ((o.renderer.sharedMaterial == null) ? "mat == null" : ("mat-" + o.renderer.sharedMaterial.name));
             }
-            if (text6.Contains("mat-") && bRemoveShader)
+            if (matInfo.Contains("mat-") && bRemoveShader)
             {
                 o.renderer.material.shader = null;
             }
-            string text7 = "no root";
-            if (text4.Contains("skin:"))
+            string rootInfo = "no root";
+            if (rendererInfo.Contains("skin:"))
             {
                 Transform rootBone = (o.renderer.renderer as SkinnedMeshRenderer).rootBone;
                 if (rootBone == null)
                 {
-                    text7 = "root == null";
+                    rootInfo = "root == null";
                 }
                 else
                 {
-                    text7 = "root-" + rootBone.name;
+                    rootInfo = "root-" + rootBone.name;
                 }
             }
             text += "{";
-            text = text + text2 + ";";
-            text = text + text3 + ";";
-            text = text + text4 + ":";
-            text = text + text5 + ";";
-            text = text + text6 + ";";
-            text = text + text7 + ";";
+            text = text + objName + ";";
+            text = text + activeInfo + ";";
+            text = text + rendererInfo + ":";
+            text = text + meshInfo + ";";
+            text = text + matInfo + ";";
+            text = text + rootInfo + ";";
             text += "}";
             text += Environment.NewLine;
             foreach (Transform transform in o.transform)
@@ -481,11 +481,11 @@ namespace IxteTra
                 }
                 else
                 {
-                    foreach (BodyPartChr current2 in current.Chrs)
+                    foreach (BodyPartChr chr in current.Chrs)
                     {
-                        UnityEngine.Object.DestroyImmediate(current2.mGameObj, true);
-                        current2.mGameObj = null;
-                        current2.mSkins = null;
+                        UnityEngine.Object.DestroyImmediate(chr.mGameObj, true);
+                        chr.mGameObj = null;
+                        chr.mSkins = null;
                     }
                 }
             }
@@ -816,27 +816,27 @@ namespace IxteTra
             {
                 this.mParticles = new ParticleSystem.Particle[particleSystem.particleCount];
             }
-            int particles = particleSystem.GetParticles(this.mParticles);
-            for (int i = 0; i < particles; i++)
+            int particleCount = particleSystem.GetParticles(this.mParticles);
+            for (int i = 0; i < particleCount; i++)
             {
 
-                float num = UnityEngine.Random.Range(this.MinAngle, this.MaxAngle);
+                float angleSpeed = UnityEngine.Random.Range(this.MinAngle, this.MaxAngle);
 
                 this.mOffset = this.mParticles[i].position - this.TwistCenter;
                 float magnitude = this.mOffset.magnitude;
                 this.mOffsetNor = this.mOffset / (magnitude + 1E-05f);
 
-                float num2 = Vector3.Dot(this.mOffsetNor, this.TwistAxis);
-                this.mWAxis = this.TwistAxis * num2;
+                float axisDot = Vector3.Dot(this.mOffsetNor, this.TwistAxis);
+                this.mWAxis = this.TwistAxis * axisDot;
                 this.mUAxis = this.mOffsetNor - this.mWAxis;
                 this.mVAxis = Vector3.Cross(this.TwistAxis, this.mUAxis);
-                float f = num * Time.deltaTime / (magnitude + 1E-05f);
-                float num3 = Mathf.Sin(f);
-                float num4 = Mathf.Cos(f);
-                this.mOffset = (this.mUAxis * num4 + this.mVAxis * num3 + this.mWAxis) * magnitude;
+                float twistAngle = angleSpeed * Time.deltaTime / (magnitude + 1E-05f);
+                float sin = Mathf.Sin(twistAngle);
+                float cos = Mathf.Cos(twistAngle);
+                this.mOffset = (this.mUAxis * cos + this.mVAxis * sin + this.mWAxis) * magnitude;
                 this.mParticles[i].position = this.TwistCenter + this.mOffset;
             }
-            particleSystem.SetParticles(this.mParticles, particles);
+            particleSystem.SetParticles(this.mParticles, particleCount);
         }
     }
     [UnityEngine.AddComponentMenu("")]

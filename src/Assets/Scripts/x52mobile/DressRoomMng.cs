@@ -70,20 +70,20 @@ namespace x52mobile
             mMainScene = main_scene;
             mActorName = actor_name;
 
-            X52Actor samActor = mMainScene.FindActor(mActorName);
-            if (samActor == null)
+            X52Actor sceneActor = mMainScene.FindActor(mActorName);
+            if (sceneActor == null)
             {
                 return;
             }
   
             mActor = new X52Actor();
-            EActorGender gender = samActor.GetGender();
-            mActor.Initialize("DressRoomActor", samActor.GetGender(), samActor.IsPet());
+            EActorGender gender = sceneActor.GetGender();
+            mActor.Initialize("DressRoomActor", sceneActor.GetGender(), sceneActor.IsPet());
             mActor.SetLocation(0, 0, 0);
             Dictionary<string, DefaultResInf> idle_info = null;
             DefaultResInf aimInfo = null;
 
-            if (samActor.IsPet())
+            if (sceneActor.IsPet())
             {
                 idle_info = X52DefaultResInfos.GetIns().GetDefRes_PetAction(Helper.GenderToSex(gender));
                 aimInfo = idle_info["pet_idle"];
@@ -95,7 +95,7 @@ namespace x52mobile
             }
             mActor.SetIdleAction(aimInfo.mBundlePath, aimInfo.mResName);
 
-            CopyMidActorDresses(samActor.GetMidActor(), mActor.GetMidActor());
+            CopyMidActorDresses(sceneActor.GetMidActor(), mActor.GetMidActor());
 
         }
 
@@ -165,13 +165,13 @@ namespace x52mobile
                 return;
             }
 
-            X52Actor samActor = mMainScene.FindActor(mActorName);
-            if (samActor == null)
+            X52Actor sceneActor = mMainScene.FindActor(mActorName);
+            if (sceneActor == null)
             {
                 return;
             }
 
-            CopyMidActorDresses(mActor.GetMidActor(), samActor.GetMidActor());
+            CopyMidActorDresses(mActor.GetMidActor(), sceneActor.GetMidActor());
         }
 
 

@@ -72,17 +72,17 @@ namespace x52mobile
 			while (!string.IsNullOrEmpty(line))
 			{
 				PoseData p = PoseData.Parse(line);
-				GameObject jointFig = FindFirstGameObjectByName(sDstFig, p.name);
+				GameObject jointDst = FindFirstGameObjectByName(sDstFig, p.name);
 				GameObject jointSrc = FindFirstGameObjectByName(sSrcFig, p.name);
-				if (jointFig != null)
+				if (jointDst != null)
 				{
 					sSrcTransform.Add(p.name, jointSrc.transform);
-					sDstTransform.Add(p.name, jointFig.transform);
+					sDstTransform.Add(p.name, jointDst.transform);
 
 					sSrcPosition.Add(p.name, new Vector3(jointSrc.transform.localPosition.x, jointSrc.transform.localPosition.y, jointSrc.transform.localPosition.z));
 					sSrcRotation.Add(p.name, new Quaternion(jointSrc.transform.localRotation.x, jointSrc.transform.localRotation.y, jointSrc.transform.localRotation.z, jointSrc.transform.localRotation.w));
 					
-					Transform tran = jointFig.transform;
+					Transform tran = jointDst.transform;
 					tran.transform.localRotation = p.rot;
 					tran.transform.localPosition = p.pos;	
 				}

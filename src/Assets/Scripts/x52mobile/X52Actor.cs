@@ -120,8 +120,8 @@ namespace x52mobile
 		protected void LoadStrippedFromCache()
 		{
 			ResSex resSex = Helper.GenderToSex(mGender);
-			System.Collections.Generic.Dictionary<string, DefaultResInf> actors = X52DefaultResInfos.GetIns().GetDefRes_Stripped(resSex);
-			foreach (DefaultResInf inf in actors.Values)
+			System.Collections.Generic.Dictionary<string, DefaultResInf> defRes = X52DefaultResInfos.GetIns().GetDefRes_Stripped(resSex);
+			foreach (DefaultResInf inf in defRes.Values)
 			{
 				BodyPartRes midRes = ResourceCache.FindCachedObj<BodyPartRes>(inf.mResName);
 				if (midRes != null)
@@ -135,8 +135,8 @@ namespace x52mobile
 		protected void LoadDefDressFromCache()
 		{
 			ResSex resSex = Helper.GenderToSex(mGender);
-			System.Collections.Generic.Dictionary<string, DefaultResInf> actors = X52DefaultResInfos.GetIns().GetDefRes_PetDress(resSex);
-			foreach (DefaultResInf inf in actors.Values)
+			System.Collections.Generic.Dictionary<string, DefaultResInf> defRes = X52DefaultResInfos.GetIns().GetDefRes_PetDress(resSex);
+			foreach (DefaultResInf inf in defRes.Values)
 			{
 				BodyPartRes midRes = ResourceCache.FindCachedObj<BodyPartRes>(inf.mResName);
 				if (midRes != null)
@@ -150,8 +150,8 @@ namespace x52mobile
 		protected void ReleaseStrippedRes()
 		{
 			ResSex resSex = Helper.GenderToSex(mGender);
-			System.Collections.Generic.Dictionary<string, DefaultResInf> actors = X52DefaultResInfos.GetIns().GetDefRes_Stripped(resSex);
-			foreach (DefaultResInf inf in actors.Values)
+			System.Collections.Generic.Dictionary<string, DefaultResInf> defRes = X52DefaultResInfos.GetIns().GetDefRes_Stripped(resSex);
+			foreach (DefaultResInf inf in defRes.Values)
 			{
 				BodyPartRes midRes = ResourceCache.FindCachedObj<BodyPartRes>(inf.mResName);
 				if (midRes != null)

@@ -202,8 +202,8 @@ namespace x52mobile
             try
             {
                 EActorGender gender = Helper.IsMaleToGender(param_strs[0]);
-                bool isUse = Helper.StrToBool(param_strs[1]);
-                mDefResLoader.LoadDefResToCache(gender, isUse, param_strs[2]);
+                bool isPet = Helper.StrToBool(param_strs[1]);
+                mDefResLoader.LoadDefResToCache(gender, isPet, param_strs[2]);
             }
             catch(Exception ex)
             {
@@ -434,9 +434,9 @@ namespace x52mobile
             string[] param_strs = param.Split(',');
             string name = param_strs[0];
             bool isloop = bool.Parse(param_strs[1]);
-            string loopBindBone = param_strs[2];
-            string bindBone = param_strs[3];
-            mMainRoom.PlayActorActionAndBackToIdle(name,isloop,loopBindBone,bindBone);
+            string bundlePath = param_strs[2];
+            string actName = param_strs[3];
+            mMainRoom.PlayActorActionAndBackToIdle(name,isloop,bundlePath,actName);
         }
 
         public void SetSkinColor(string param)
@@ -462,11 +462,11 @@ namespace x52mobile
             if (actorCtrl != null)
             {
 				actorCtrl.SetUnityMessageSender(this);
-                int meshIdx = int.Parse(param_strs[1]);
-                int subMeshIdx = int.Parse(param_strs[2]);
+                int type = int.Parse(param_strs[1]);
+                int pos = int.Parse(param_strs[2]);
                 Vector4 c0 = new Vector4(float.Parse(param_strs[3], CultureInfo.InvariantCulture), float.Parse(param_strs[4], CultureInfo.InvariantCulture), float.Parse(param_strs[5], CultureInfo.InvariantCulture), float.Parse(param_strs[6], CultureInfo.InvariantCulture));
                 Vector4 c1 = new Vector4(float.Parse(param_strs[7], CultureInfo.InvariantCulture), float.Parse(param_strs[8], CultureInfo.InvariantCulture), float.Parse(param_strs[9], CultureInfo.InvariantCulture), float.Parse(param_strs[10], CultureInfo.InvariantCulture));
-                actorCtrl.SetActorDiffuseFactor(param_strs[0], meshIdx, subMeshIdx,c0,c1);
+                actorCtrl.SetActorDiffuseFactor(param_strs[0], type, pos,c0,c1);
             }
             else
             {
@@ -592,14 +592,14 @@ namespace x52mobile
                 float roty = float.Parse(param_strs[4], CultureInfo.InvariantCulture);
                 float rotz = float.Parse(param_strs[5], CultureInfo.InvariantCulture);
 
-                float orthoSize = float.Parse(param_strs[6], CultureInfo.InvariantCulture);
-                float fov = float.Parse(param_strs[7], CultureInfo.InvariantCulture);
+                float fov = float.Parse(param_strs[6], CultureInfo.InvariantCulture);
+                float nearPlane = float.Parse(param_strs[7], CultureInfo.InvariantCulture);
 
-                float dist = float.Parse(param_strs[8], CultureInfo.InvariantCulture);
-                int camType = int.Parse(param_strs[9]);
+                float farPlane = float.Parse(param_strs[8], CultureInfo.InvariantCulture);
+                int depth = int.Parse(param_strs[9]);
 
                 mSceneLogic.SetCurrentCamera(new Vector3(lookPosx, lookPosy, lookPosz), new Vector3(rotx, roty, rotz),
-                    orthoSize, fov, dist, camType);
+                    fov, nearPlane, farPlane, depth);
             }
             catch (Exception ex)
             {

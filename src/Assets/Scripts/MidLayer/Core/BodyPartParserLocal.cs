@@ -183,8 +183,8 @@ namespace IxteTra
                 //socketing 
                 if (ei.type == "7")
                 {
-                    string fbxpath = basepath + "/materials/" + bsi.mMatInfos[0].mat_name + ".mat";
-                    pms.Add(fbxpath);
+                    string mat_path = basepath + "/materials/" + bsi.mMatInfos[0].mat_name + ".mat";
+                    pms.Add(mat_path);
                 }
                 else
                 {

@@ -303,7 +303,7 @@ namespace IxteTra
 		}
 		
 		/// <summary>
-		/// 代替MonoBehaiver的StartCoroutine方法
+		/// 代替MonoBehaviour的StartCoroutine方法
 		/// </summary>
 		/// <param name="routine"></param>
 		private Coroutine StartCoroutine(IEnumerator routine)

@@ -110,7 +110,7 @@ namespace x52mobile
             Vector2 tmp = fingerPos1 - fingerPos2;
             float fCurrentFingerDistance = tmp.magnitude;
 
-            //与上次距离相差过大就会出错，手机会误认为把它识别为HudPinch结束
+            //与上次距离相差过大就会出错，手机会误认为把它识别为Pinch结束
             //只好做出补丁设置一个缓冲距离，少于它的都会认为是未结束，继续缩放
             float sPinch = 0.0f;
             if (fCurrentFingerDistance - mLastFingerDistance > 2)
@@ -136,7 +136,7 @@ namespace x52mobile
         }
 
         /// <summary>
-        /// HudEnd
+        /// PinchEnd
         /// </summary>
         /// <param name="fingerPos1"></param>
         /// <param name="fingerPos2"></param>
@@ -148,7 +148,7 @@ namespace x52mobile
 
         #region Drag
         /// <summary>
-        /// 拖动,增加一个当开始HUD缩放的时候还能受到PinchDrag拖动的消息的问题
+        /// 拖动,增加一个当开始Pinch缩放的时候还能受到PinchDrag拖动的消息的问题
         /// </summary>
         /// <param name="fingerIndex"></param>
         /// <param name="fingerPos"></param>
@@ -163,7 +163,7 @@ namespace x52mobile
             if (mPinchEndStamp != 0)
                 return;
 
-            if (fingerIndex == 0) //HudIndex=0表示为第一个手指
+            if (fingerIndex == 0) //fingerIndex=0表示为第一个手指
             {
                 Vector2 deltaMovement = Vector2.zero;
                 deltaMovement = fingerPos - mLastFingerPos[0];

@@ -225,10 +225,10 @@ namespace x52mobile
 
         public bool IsInCameraStudio()
         {
-            GameObject standObjects = GameObject.Find("SceneStaticObjects");
-            if (standObjects != null)
+            GameObject staticObjs = GameObject.Find("SceneStaticObjects");
+            if (staticObjs != null)
             {
-                BackGroundAlignView bgView = standObjects.GetComponentInChildren<BackGroundAlignView>();
+                BackGroundAlignView bgView = staticObjs.GetComponentInChildren<BackGroundAlignView>();
                 if (bgView != null)
                 {
                     if (bgView.IsCameraBackground)
@@ -242,10 +242,10 @@ namespace x52mobile
 
         public void ReleaseWebCamera()
         {
-            GameObject standObjects = GameObject.Find("SceneStaticObjects");
-            if (standObjects != null)
+            GameObject staticObjs = GameObject.Find("SceneStaticObjects");
+            if (staticObjs != null)
             {
-                BackGroundAlignView bgView = standObjects.GetComponentInChildren<BackGroundAlignView>();
+                BackGroundAlignView bgView = staticObjs.GetComponentInChildren<BackGroundAlignView>();
                 if (bgView != null)
                 {
                     bgView.ReleaseWebCamera();
@@ -647,14 +647,14 @@ namespace x52mobile
 
         public void SwitchBackgourndImage(int imageId)
         {
-            GameObject standObjects = GameObject.Find("SceneStaticObjects");
+            GameObject staticObjs = GameObject.Find("SceneStaticObjects");
 
-            if (standObjects == null)
+            if (staticObjs == null)
             {
                 return;
             }
 
-            BackGroundAlignView bgView = standObjects.GetComponentInChildren<BackGroundAlignView>();
+            BackGroundAlignView bgView = staticObjs.GetComponentInChildren<BackGroundAlignView>();
 
             if (bgView == null)
             {
@@ -666,14 +666,14 @@ namespace x52mobile
 
         public void SwitchBackgroundImageToCamera(int cameraIndex)
         {
-            GameObject standObjects = GameObject.Find("SceneStaticObjects");
+            GameObject staticObjs = GameObject.Find("SceneStaticObjects");
 
-            if (standObjects == null)
+            if (staticObjs == null)
             {
                 return;
             }
 
-            BackGroundAlignView bgView = standObjects.GetComponentInChildren<BackGroundAlignView>();
+            BackGroundAlignView bgView = staticObjs.GetComponentInChildren<BackGroundAlignView>();
 
             if (bgView == null)
             {
@@ -685,14 +685,14 @@ namespace x52mobile
 
         public int GetWebCameraNum()
         {
-            GameObject standObjects = GameObject.Find("SceneStaticObjects");
+            GameObject staticObjs = GameObject.Find("SceneStaticObjects");
 
-            if (standObjects == null)
+            if (staticObjs == null)
             {
                 return -1;
             }
 
-            BackGroundAlignView bgView = standObjects.GetComponentInChildren<BackGroundAlignView>();
+            BackGroundAlignView bgView = staticObjs.GetComponentInChildren<BackGroundAlignView>();
 
             if (bgView == null)
             {
