@@ -210,17 +210,16 @@ namespace IxteTra
 
         protected void _SetBodyPart(BodyPartImpl bpt, bool update_logic)
         {
-            BodyPartImpl new_body_part = bpt;
             // Release old
             int bpt_type = _StrToBPTIdx(bpt.BptType());
             if (mBodyParts[bpt_type] != null)
             {
                 mBodyParts[bpt_type].Release();
             }
-            mBodyParts[bpt_type] = new_body_part;
-            new_body_part.Attach(this);
+            mBodyParts[bpt_type] = bpt;
+            bpt.Attach(this);
             // Update logic depends
-            _UpdateBodyPartsEntry(new_body_part, update_logic);
+            _UpdateBodyPartsEntry(bpt, update_logic);
         }
 
         protected void _UpdateBodyPartsEntry(BodyPartImpl bpt, bool update_logic)
@@ -282,8 +281,8 @@ namespace IxteTra
             for (int i = 1; i <= 2; i++)
             {
                 int side = i;
-                int body_len = body_bpt != null ? (int)body_bpt.GetMaxLen(side) : 0;
-                int hand_len = hand_bpt != null ? (int)hand_bpt.GetMaxLen(side) : 0;
+                int body_len = body_bpt != null ? body_bpt.GetMaxLen(side) : 0;
+                int hand_len = hand_bpt != null ? hand_bpt.GetMaxLen(side) : 0;
 
                 AVATARLOGIC_TYPE test_type = _TestUpLogic(body_bpt, hand_bpt, side);
                 switch (test_type)
@@ -308,8 +307,8 @@ namespace IxteTra
                     hand_bpt.PushActiveEntry(side, hand_len);
                 }
 
-                body_len = body_bpt != null ? (int)body_bpt.GetMaxLen(side) : 0;
-                hand_len = hand_bpt != null ? (int)hand_bpt.GetMaxLen(side) : 0;
+                body_len = body_bpt != null ? body_bpt.GetMaxLen(side) : 0;
+                hand_len = hand_bpt != null ? hand_bpt.GetMaxLen(side) : 0;
                 if (hand_len != 2 && body_len != 2 && arms_bpt != null)
                 {
                     arms_bpt.PushActiveEntry(side, 0);
@@ -351,8 +350,8 @@ namespace IxteTra
             for (int i = 1; i <= 2; i++)
             {
                 int side = i;
-                int butt_len = butt_bpt != null ? (int)butt_bpt.GetMaxLen(side) : 0;
-                int shoe_len = shoe_bpt != null ? (int)shoe_bpt.GetMaxLen(side) : 0;
+                int butt_len = butt_bpt != null ? butt_bpt.GetMaxLen(side) : 0;
+                int shoe_len = shoe_bpt != null ? shoe_bpt.GetMaxLen(side) : 0;
 
                 AVATARLOGIC_TYPE test_type = _TestDnLogic(butt_bpt, shoe_bpt, side);
                 switch (test_type)
@@ -377,8 +376,8 @@ namespace IxteTra
                     shoe_bpt.PushActiveEntry(side, shoe_len);
                 }
 
-                butt_len = butt_bpt != null ? (int)butt_bpt.GetMaxLen(side) : 0;
-                shoe_len = shoe_bpt != null ? (int)shoe_bpt.GetMaxLen(side) : 0;
+                butt_len = butt_bpt != null ? butt_bpt.GetMaxLen(side) : 0;
+                shoe_len = shoe_bpt != null ? shoe_bpt.GetMaxLen(side) : 0;
                 butt_len = butt_len == 0 ? 1 : butt_len;
                 int legs_max_len = 4 - (butt_len + shoe_len) + 1;
                 legs_max_len = (legs_max_len < 0 || butt_len == 4) ? 0 : legs_max_len;
@@ -864,8 +863,7 @@ namespace IxteTra
         public override BodyPartEntry Clone()
         {
             Material rep_mat = UnityEngine.Object.Instantiate(mStockMaterial) as Material;
-            SockingEntry entry = new SockingEntry(rep_mat);
-            return entry;
+            return new SockingEntry(rep_mat);
         }
 
         public override void Release()

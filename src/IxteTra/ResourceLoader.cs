@@ -105,11 +105,10 @@ public string[] GetGlobalBundle()
         if(mStateOffLine) {
             return ;
         }
-        string bundle_key = bundle_pathname;
-        if(mBundleLoader.IsBundleLoaded(bundle_key)) {
+        if(mBundleLoader.IsBundleLoaded(bundle_pathname)) {
             RaiseOnBundleLoadingEvent(bundle_pathname, false, 100, null);
         } else {
-            mBundleLoader.StartLoadingAssetBundle(bundle_key);
+            mBundleLoader.StartLoadingAssetBundle(bundle_pathname);
         }
     }
     
@@ -145,8 +144,7 @@ public string[] GetGlobalBundle()
         if(mStateOffLine) {
             return ;
         }
-        string bundle_key = bundle_pathname;
-        mResourceMaker.StopLoadingResource(bundle_key, name, type);
+        mResourceMaker.StopLoadingResource(bundle_pathname, name, type);
     }
 
     // event raisers
@@ -170,8 +168,7 @@ public string[] GetGlobalBundle()
 
     
     public AssetBundle GetLoadedAssetBundle(string bundle_path) {
-        string bundle_key = bundle_path;
-        return mBundleLoader.GetLoadedBundle(bundle_key);
+        return mBundleLoader.GetLoadedBundle(bundle_path);
     }
 
     // debug

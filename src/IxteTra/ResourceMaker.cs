@@ -232,8 +232,7 @@ public class ResourceMaker {
     }
 
     public AssetBundle GetLoadedAssetBundle(string bundle_path) {
-        string bundle_key = bundle_path;
-        return mParent.BundleLoader.GetLoadedBundle(bundle_key);
+        return mParent.BundleLoader.GetLoadedBundle(bundle_path);
     }
 
     // for ResourceParser

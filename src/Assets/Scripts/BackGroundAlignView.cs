@@ -165,8 +165,8 @@ public class BackGroundAlignView : MonoBehaviour
     protected virtual Vector3[] CreateVB()
     {
         //使用camera外围来创建一个四边形
-        float halfHeight = (float)TargetCamera.orthographicSize;
-        float halfWidth = halfHeight * (float)TargetCamera.aspect;
+        float halfHeight = TargetCamera.orthographicSize;
+        float halfWidth = halfHeight * TargetCamera.aspect;
 
         //左下角
         Vector3 bottomLeft = new Vector3(-halfWidth, -halfHeight, TargetCamera.nearClipPlane);

@@ -49,8 +49,7 @@ public class TestX52_NOGUI : MonoBehaviour
 		public string URLPrefix = "http://203.0.113.10/resources_u3d412/0/";
 		private string GetURLPrefix()
 		{
-			string url_prex = URLPrefix;
-			return url_prex;
+			return URLPrefix;
 		}
         
 		private void Start()
@@ -72,8 +71,7 @@ public class TestX52_NOGUI : MonoBehaviour
 				yield break;
 			}
 			
-			string l = w.text;
-			System.IO.StringReader reader = new System.IO.StringReader(l);
+			System.IO.StringReader reader = new System.IO.StringReader(w.text);
 			
 			List<BptTask> bpt_tasks = new List<BptTask>();
 			string line = reader.ReadLine();

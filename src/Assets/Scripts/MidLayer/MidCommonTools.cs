@@ -74,7 +74,7 @@ namespace IxteTra
 			childs.Add(obj);
 			for (int i = 0; i < childs.Count; ++i)
 			{
-				T comp = (T)childs[i].GetComponent<T>();
+				T comp = childs[i].GetComponent<T>();
 				if (comp != null)
 				{
 					outComps.Add(comp);

@@ -175,8 +175,7 @@ namespace IxteTra
             BodyPartImpl bodyPartImpl = new BodyPartImpl(this.mBptName, this.mBptType, this.mHeight);
             foreach (BodyPartEntry current in this.mEntrys)
             {
-                BodyPartEntry _instance = (BodyPartEntry)current.Clone();
-                bodyPartImpl.AddBodyPareEntry(_instance);
+                bodyPartImpl.AddBodyPareEntry(current.Clone());
             }
             return bodyPartImpl;
         }
@@ -333,9 +332,8 @@ namespace IxteTra
         }
         public static string GetAllBodyPartInfo(GameObject obj)
         {
-            Renderer[] allSubObjectsRenderers = BodyPartMngTools.GetAllSubObjectsRenderers(obj);
             string text = string.Empty;
-            Renderer[] array = allSubObjectsRenderers;
+            Renderer[] array = BodyPartMngTools.GetAllSubObjectsRenderers(obj);
             for (int i = 0; i < array.Length; i++)
             {
                 Renderer renderer = array[i];
@@ -464,10 +462,9 @@ namespace IxteTra
                 return;
             }
             SkinnedMeshRenderer[] array = BodyPartMngTools.FindAllChrsRenderer(this.mOrgBodyPart, false);
-            SkinnedMeshRenderer[] array2 = array;
-            for (int i = 0; i < array2.Length; i++)
+            for (int i = 0; i < array.Length; i++)
             {
-                SkinnedMeshRenderer skinnedMeshRenderer = array2[i];
+                SkinnedMeshRenderer skinnedMeshRenderer = array[i];
                 if (!(skinnedMeshRenderer.material == null))
                 {
                     UnityEngine.Object.Destroy(skinnedMeshRenderer.material);
@@ -525,8 +522,7 @@ namespace IxteTra
         }
         public override void Release()
         {
-            Renderer[] allSubObjectsRenderers = BodyPartMngTools.GetAllSubObjectsRenderers(this.mEffectObj);
-            Renderer[] array = allSubObjectsRenderers;
+            Renderer[] array = BodyPartMngTools.GetAllSubObjectsRenderers(this.mEffectObj);
             for (int i = 0; i < array.Length; i++)
             {
                 Renderer renderer = array[i];
@@ -898,14 +894,14 @@ namespace IxteTra
             this.mBillBoard = IxteTra.BillBoard.CreateBillBoard(mode);
             this.mBillBoard.Initialize(w, h);
 
-            this.mMeshFilter = (MeshFilter)base.gameObject.GetComponent<MeshFilter>();
+            this.mMeshFilter = base.gameObject.GetComponent<MeshFilter>();
             if (this.mMeshFilter == null)
             {
                 this.mMeshFilter = base.gameObject.AddComponent<MeshFilter>();
             }
             this.mMeshFilter.sharedMesh = this.mBillBoard.GetBillBoardMesh();
 
-            this.mMeshRenderer = (MeshRenderer)base.gameObject.GetComponent<MeshRenderer>();
+            this.mMeshRenderer = base.gameObject.GetComponent<MeshRenderer>();
             if (this.mMeshRenderer == null)
             {
                 this.mMeshRenderer = base.gameObject.AddComponent<MeshRenderer>();

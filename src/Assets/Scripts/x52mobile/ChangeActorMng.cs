@@ -204,8 +204,7 @@ namespace x52mobile
                 return;
             }
 
-            Vector3 world = o;
-            MoveGameObjectXAxis(mCurrentObj.transform, world.x);
+            MoveGameObjectXAxis(mCurrentObj.transform, o.x);
         }
 
 

@@ -95,8 +95,7 @@ namespace x52mobile
 
         public void PinchStartHandle(Vector2 fingerPos1, Vector2 fingerPos2)
         {
-            Vector2 tmp = fingerPos1 - fingerPos2;
-            mLastFingerDistance = tmp.magnitude;
+            mLastFingerDistance = (fingerPos1 - fingerPos2).magnitude;
         }
 
         /// <summary>
@@ -107,8 +106,7 @@ namespace x52mobile
         /// <param name="delta"></param>
         public void PinchHandle(Vector2 fingerPos1, Vector2 fingerPos2, float delta)
         {
-            Vector2 tmp = fingerPos1 - fingerPos2;
-            float fCurrentFingerDistance = tmp.magnitude;
+            float fCurrentFingerDistance = (fingerPos1 - fingerPos2).magnitude;
 
             //与上次距离相差过大就会出错，手机会误认为把它识别为Pinch结束
             //只好做出补丁设置一个缓冲距离，少于它的都会认为是未结束，继续缩放

@@ -366,8 +366,7 @@ namespace x52mobile
             {
                 return c;
             }
-            X52Actor p = FindPet(name);
-            return p;
+            return FindPet(name);
         }
 
         protected void DelActorFromList(string name, List<X52Actor> l)
@@ -469,8 +468,7 @@ namespace x52mobile
 
         public bool IsActorPresentInScene(string name)
         {
-            X52Actor a = FindActor(name);
-            return (a != null);
+            return FindActor(name) != null;
         }
 
         public void SetUnityMessageSender(ISendUnityMessage sender)
