@@ -141,7 +141,7 @@ namespace IxteTra
         public override void SetAction(ActionResource _action, ActionChannelImpl channel)
         {
             // BUG:133223  因为rootmotion的获取时用localposition减去tran.position，所以flush的时候需要又加回去。
-            if (_action != null && channel.GetChannelIndex() == 1)
+            if (_action != null && channel.GetChannelIndex() == (int)ActionChannels.Body)
             {
                 mRoleDeltaRootMotion.Set(mRootBone.localPosition.x, 0.0f, mRootBone.localPosition.z);
                 mIsRootMotionDirty = true;
@@ -158,7 +158,7 @@ namespace IxteTra
 
             if (action == null)
             {
-                if (channel.GetChannelIndex() == 1)
+                if (channel.GetChannelIndex() == (int)ActionChannels.Body)
                 {
                     mU3DAnimation.Stop();
                     _DisableChannel(root_channel);
@@ -170,7 +170,7 @@ namespace IxteTra
             string neo_tail, neo_action_tail;
 
             // when channel.index == 1, always set root_action too.
-            if (channel.GetChannelIndex() == 1)
+            if (channel.GetChannelIndex() == (int)ActionChannels.Body)
             {
                 if (action.RootMotion != null)
                 {

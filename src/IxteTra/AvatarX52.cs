@@ -44,7 +44,7 @@ namespace IxteTra
         {
             mFigInstance = fig_inst;
             mBodyParts = new BodyPartImpl[(int)BODYPART_TYPEX52.BODYPART_OVER];
-            mAdorments = new AdormentImpl[13];
+            mAdorments = new AdormentImpl[(int)AdornmentType.ACTOR_ADORNMENT_OVER];
             mSpeRings = new SpeRingImpl[SPE_RING_NUM];
         }
 
@@ -138,7 +138,7 @@ namespace IxteTra
             }
             BodyPartImpl bpt = mBodyParts[pos];
             string bpt_type = bpt.BptType();
-            if (bpt_type != '7'.ToString())
+            if (bpt_type != BodyPartMngTools.BODYPART_STOCK_FLAG.ToString())
             {
                 // general renderer
                 SkinnedMeshRenderer[] bpt_smrs = BodyPartMngTools.FindAllChrsRenderer(bpt, false);
@@ -230,7 +230,7 @@ namespace IxteTra
                 case BODYPART_TYPEX52.BODYPART_EYES:
                 case BODYPART_TYPEX52.BODYPART_FACE:
                 case BODYPART_TYPEX52.BODYPART_HAIR:
-                    bpt.PushActiveEntry(-1, -1);
+                    bpt.PushActiveEntry(BodyPartImpl.BPT_NEGATIVE, BodyPartImpl.BPT_NEGATIVE);
                     bpt.FlushUpdatedEntry();
                     break;
                 case BODYPART_TYPEX52.BODYPART_BODY:
@@ -276,9 +276,9 @@ namespace IxteTra
 
             if (body_bpt != null)
             {
-                body_bpt.PushActiveEntry(0, 0);
+                body_bpt.PushActiveEntry(BodyPartImpl.BPT_SIDE_MID, BodyPartImpl.BPT_LENGTH_0);
             }
-            for (int i = 1; i <= 2; i++)
+            for (int i = BodyPartImpl.BPT_SIDE_LEFT; i <= BodyPartImpl.BPT_SIDE_RIGHT; i++)
             {
                 int side = i;
                 int body_len = body_bpt != null ? body_bpt.GetMaxLen(side) : 0;
@@ -341,13 +341,13 @@ namespace IxteTra
 
             if (butt_bpt != null)
             {
-                butt_bpt.PushActiveEntry(0, 0);
+                butt_bpt.PushActiveEntry(BodyPartImpl.BPT_SIDE_MID, BodyPartImpl.BPT_LENGTH_0);
             }
             if (shoe_bpt != null)
             {
-                shoe_bpt.PushActiveEntry(0, 0);
+                shoe_bpt.PushActiveEntry(BodyPartImpl.BPT_SIDE_MID, BodyPartImpl.BPT_LENGTH_0);
             }
-            for (int i = 1; i <= 2; i++)
+            for (int i = BodyPartImpl.BPT_SIDE_LEFT; i <= BodyPartImpl.BPT_SIDE_RIGHT; i++)
             {
                 int side = i;
                 int butt_len = butt_bpt != null ? butt_bpt.GetMaxLen(side) : 0;
@@ -427,13 +427,13 @@ namespace IxteTra
                 return AVATARLOGIC_TYPE.BODY_OUTSIDE;
             }
             // Same
-            if ((hand.GetMaxFat(side) == 0 && body.GetMaxFat(side) == 0) ||
-                (hand.GetMaxFat(side) == 0 && body.GetMaxFat(side) == 1))
+            if ((hand.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_THIN && body.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_THIN) ||
+                (hand.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_THIN && body.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_FAT))
             {
                 return AVATARLOGIC_TYPE.BODY_OUTSIDE;
             }
-            if ((hand.GetMaxFat(side) == 1 && body.GetMaxFat(side) == 0) ||
-                (hand.GetMaxFat(side) == 1 && body.GetMaxFat(side) == 1))
+            if ((hand.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_FAT && body.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_THIN) ||
+                (hand.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_FAT && body.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_FAT))
             {
                 return AVATARLOGIC_TYPE.HAND_OUTSIDE;
             }
@@ -448,13 +448,13 @@ namespace IxteTra
                 return AVATARLOGIC_TYPE.BUTT_OUTSIDE;
             }
             // Same
-            if ((shoe.GetMaxFat(side) == 0 && butt.GetMaxFat(side) == 0) ||
-                (shoe.GetMaxFat(side) == 0 && butt.GetMaxFat(side) == 1))
+            if ((shoe.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_THIN && butt.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_THIN) ||
+                (shoe.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_THIN && butt.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_FAT))
             {
                 return AVATARLOGIC_TYPE.BUTT_OUTSIDE;
             }
-            if ((shoe.GetMaxFat(side) == 1 && butt.GetMaxFat(side) == 0) ||
-                (shoe.GetMaxFat(side) == 1 && butt.GetMaxFat(side) == 1))
+            if ((shoe.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_FAT && butt.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_THIN) ||
+                (shoe.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_FAT && butt.GetMaxFat(side) == BodyPartImpl.BPT_FATNESS_FAT))
             {
                 return AVATARLOGIC_TYPE.SHOE_OUTSIDE;
             }
@@ -643,11 +643,11 @@ namespace IxteTra
         {
             if (s == "a")
             {
-                return 9;
+                return (int)BODYPART_TYPEX52.BODYPART_ARMS;
             }
             else if (s == "b")
             {
-                return 10;
+                return (int)BODYPART_TYPEX52.BODYPART_LEGS;
             }
             int ns = -1;
             int.TryParse(s, out ns);
@@ -679,12 +679,12 @@ namespace IxteTra
                 return true;
             }
             // Chr then def locate
-            if (mat_name.Length > 3 && mat_name[2] == '7')
+            if (mat_name.Length > 3 && mat_name[2] == BodyPartMngTools.BODYPART_STOCK_FLAG)
             {
                 return true;
             }
-            if (mat_name.Length > 4 && mat_name[2] == '9'
-                && mat_name[3] == '7')
+            if (mat_name.Length > 4 && mat_name[2] == BodyPartMngTools.BODYPART_SUIT_FLAG
+                && mat_name[3] == BodyPartMngTools.BODYPART_STOCK_FLAG)
             {
                 return true;
             }
@@ -855,7 +855,7 @@ namespace IxteTra
     {
         protected Material mStockMaterial;
         public SockingEntry(Material stock_mat)
-            : base(new List<BodyPartChr>(), -1, -1, -1)
+            : base(new List<BodyPartChr>(), BodyPartImpl.BPT_NEGATIVE, BodyPartImpl.BPT_NEGATIVE, BodyPartImpl.BPT_NEGATIVE)
         {
             mStockMaterial = stock_mat;
         }

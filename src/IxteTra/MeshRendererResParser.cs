@@ -132,7 +132,7 @@ namespace IxteTra
             foreach (ParsedRendererMaterialDesc meshmat_desc in mDesc.mExternMaterialDescs)
             {
                 AssetBundle mat_bnd = GetAssetBundleFromBundlePath(meshmat_desc.mMatDesc.mBundlePath);
-                BundleDesc mat_bnd_desc = (BundleDesc)mat_bnd.Load("BundleDesc", typeof(BundleDesc));
+                BundleDesc mat_bnd_desc = (BundleDesc)mat_bnd.Load(ResourceMngTools.BUNDLE_DESC_NAME, typeof(BundleDesc));
 
                 MaterialParser mat_parser = _CreateMaterialPerserFromBundle(meshmat_desc.mMatDesc.mResourceName, mat_bnd_desc, mat_bnd);
                 Material mesh_mat = mat_parser.MakeResourceFromBundle() as Material;
@@ -154,7 +154,7 @@ namespace IxteTra
             {
                 AssetBundle mat_bnd = GetAssetBundleFromBundlePath(meshmat_desc.mMatDesc.mBundlePath);
 
-                AssetBundleRequest mat_bnd_req = mat_bnd.LoadAsync("BundleDesc", typeof(BundleDesc));
+                AssetBundleRequest mat_bnd_req = mat_bnd.LoadAsync(ResourceMngTools.BUNDLE_DESC_NAME, typeof(BundleDesc));
                 yield return mat_bnd_req;
 
                 BundleDesc mat_bnd_desc = mat_bnd_req.asset as BundleDesc;

@@ -96,7 +96,7 @@ public string[] GetGlobalBundle()
         }
 
         if(!mBundleLoader.UnLoadAssetBundle(bundle_pathname, isUnloadRes)) {
-            MidLayerTools.LogError ("IxteTra Error: Can not unload the assetBundle that is onloading.");
+            MidLayerTools.LogError (ResourceMngTools.ERROR_UNLOAD_LOADING_ASSETBUNDLE);
         }
     }
 
@@ -125,7 +125,7 @@ public string[] GetGlobalBundle()
         }
         
         if(bundle_pathname == null) {
-            error = "IxteTra Error: No assetBundle version info.";
+            error = ResourceMngTools.ERROR_NO_ASSETBUNDLE_VERSION;
             return null;
         }
         

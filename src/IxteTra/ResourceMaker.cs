@@ -77,7 +77,7 @@ public class ResourceMaker {
     public object LoadResourceFromResFolder(string name, System.Type type, out string error) {
         IResourceParser res_parser = mParserFactory.CreateResourceParser(type, name, out error);
         if(res_parser == null) {
-            error = "IxteTra Error: Can not load an unknown type resource.";
+            error = ResourceMngTools.ERROR_UNKNOWN_RESOURCE_TYPE;
             return null;
         }
 
@@ -95,19 +95,19 @@ public class ResourceMaker {
         
         AssetBundle bundle = mParent.BundleLoader.GetLoadedBundle(bundle_vpath);
         if(bundle == null) {
-            error = "IxteTra Error: Can not load resource form an unloaded bundle.";
+            error = ResourceMngTools.ERROR_LOAD_RESOURCE_FORM_UNLOAD_BUNDLE;
             return null;
         }
         
         BundleDesc bnd_desc = bundle.Load(ResourceMngTools.BUNDLE_DESC_NAME, typeof(BundleDesc)) as BundleDesc;
         if(bnd_desc == null) {
-            error = "IxteTra Error: AssetBundle Error.";
+            error = ResourceMngTools.ERROR_ASSETBUNDLE_ERROR;
             return null;
         }
 
         IResourceParser res_parser = mParserFactory.CreateResourceParserFromBundle(bnd_desc, bundle, type, name, bundle_vpath, out error);
         if(res_parser == null) {
-            error = "IxteTra Error: Can not load an unknown type resource.";
+            error = ResourceMngTools.ERROR_UNKNOWN_RESOURCE_TYPE;
             return null;
         }
         
@@ -123,7 +123,7 @@ public class ResourceMaker {
     public void StartLoadResourceFromBundle(string bundle_vpath, string name, System.Type type) {
         string res_type = ResourceMngTools.ResourceTypeToString(type);
         if (res_type == ResourceMngTools.RESOURCE_TYPE_UNKNOWN) {
-            mParent.RaiseOnResourceLoadingEvent(bundle_vpath, name, 0, "IxteTra Error: Can not load an unknown type resource.");
+            mParent.RaiseOnResourceLoadingEvent(bundle_vpath, name, 0, ResourceMngTools.ERROR_UNKNOWN_RESOURCE_TYPE);
             return ;
         }
         
@@ -158,7 +158,7 @@ public class ResourceMaker {
             string error = null;
             AssetBundle bundle = mParent.BundleLoader.GetLoadedBundle(lding_task.bundle_vpath);
             if(bundle == null) {
-                error = "IxteTra Error: Can not load resource form an unloaded bundle.";
+                error = ResourceMngTools.ERROR_LOAD_RESOURCE_FORM_UNLOAD_BUNDLE;
                 mParent.RaiseOnResourceLoadingEvent(bundle_url, lding_task.resource_name, 0, error);
             } else {
                 AssetBundleRequest bnd_q = bundle.LoadAsync(ResourceMngTools.BUNDLE_DESC_NAME, typeof(BundleDesc));
@@ -172,7 +172,7 @@ public class ResourceMaker {
                         lding_task.resource_name, lding_task.bundle_vpath, out createparser_error);
 
                     if(parser == null) {
-                        mParent.RaiseOnResourceLoadingEvent(bundle_url, lding_task.resource_name, 0, "IxteTra Error: Can not load an unknown type resource.");
+                        mParent.RaiseOnResourceLoadingEvent(bundle_url, lding_task.resource_name, 0, ResourceMngTools.ERROR_UNKNOWN_RESOURCE_TYPE);
                     } else {
                         yield return mParent.StartCoroutine(parser.CoMakeResourceFromBundle());
 
@@ -185,7 +185,7 @@ public class ResourceMaker {
                             if (o != null) {
                                 mParent.RaiseOnResourceLoadedEvent(bundle_url, lding_task.resource_name, lding_task.resource_type, o);
                             } else {
-                                mParent.RaiseOnResourceLoadingEvent(bundle_url, lding_task.resource_name, 0, "IxteTra Error: AssetBundle Loading Failed.");
+                                mParent.RaiseOnResourceLoadingEvent(bundle_url, lding_task.resource_name, 0, ResourceMngTools.ERROR_LOAD_ASSETBUNDLE_FAILED);
                             }
                         }
                     }

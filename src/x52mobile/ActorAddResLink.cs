@@ -10,7 +10,7 @@ namespace x52mobile
         public string mBundleName = "";
         public System.Type mType = null;
         public AdornmentType mEffType = AdornmentType.ACTOR_ADORNMENT_OVER;
-        public int mActionChannel = 1;
+        public int mActionChannel = (int)ActionChannels.Body;
         public ActionPlayType mAPType = ActionPlayType.EndToLastFrame;
         public string mBaseBundleName = "";
 

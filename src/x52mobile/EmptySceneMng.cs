@@ -270,7 +270,7 @@ namespace x52mobile
 			IX52Actor x52actor = GetX52Actor(actor_name);
 			if(x52actor != null)
 			{
-				mActionCtrl.SetActionToMidActor(act_name, bundle_path, 1, tm, pt, x52actor.GetMidActor());
+				mActionCtrl.SetActionToMidActor(act_name, bundle_path, (int)ActionChannels.Body, tm, pt, x52actor.GetMidActor());
 			}
 		}
 

@@ -120,7 +120,7 @@ namespace IxteTra
 
 		public static bool IsZero(float f)
 		{
-			return f > -1.0E-45F && f < float.Epsilon;
+			return f > -float.Epsilon && f < float.Epsilon;
 		}
 
 	}

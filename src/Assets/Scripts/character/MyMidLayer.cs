@@ -82,7 +82,7 @@ namespace IxteTra
         }
         public virtual void PushActiveEntry(int _side, int _len)
         {
-            if (_side == -1 && _len == -1)
+            if (_side == BPT_NEGATIVE && _len == BPT_NEGATIVE)
             {
                 foreach (BodyPartEntry current in this.mEntrys)
                 {
@@ -215,17 +215,17 @@ namespace IxteTra
         public const char BODYPART_STOCK_FLAG = '7';
         public static bool IsStockingMaterial(Material mat)
         {
-            if (mat.name.Contains("stocking_"))
+            if (mat.name.Contains(STOCKING_MATERIAL_FLAG))
             {
                 return true;
             }
             if (mat.name.Length > 4)
             {
-                if (mat.name[2] == '9' && mat.name[3] == '7')
+                if (mat.name[2] == BODYPART_SUIT_FLAG && mat.name[3] == BODYPART_STOCK_FLAG)
                 {
                     return true;
                 }
-                if (mat.name[2] == '7')
+                if (mat.name[2] == BODYPART_STOCK_FLAG)
                 {
                     return true;
                 }

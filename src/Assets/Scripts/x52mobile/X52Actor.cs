@@ -112,7 +112,7 @@ namespace x52mobile
 
 			if (mIdleAction != null)
 			{
-				IActionChannel channel = mMidActor.GetActionPlayer().GetActionChannel(1);
+				IActionChannel channel = mMidActor.GetActionPlayer().GetActionChannel((int)ActionChannels.Body);
 			   	channel.SetAction(mIdleAction, ActionPlayType.Loop);
 			}
 		}

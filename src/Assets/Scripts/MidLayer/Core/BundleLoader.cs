@@ -207,7 +207,7 @@ namespace IxteTra
 					if (bundle == null)
 					{
 						mUsedTaskUrls.Remove(task.bundle_vpath);
-						mParent.RaiseOnBundleLoadingEvent(bundle_path, false, 100, "IxteTra Error: AssetBundle Error.");
+						mParent.RaiseOnBundleLoadingEvent(bundle_path, false, 100, ResourceMngTools.ERROR_ASSETBUNDLE_ERROR);
 					}
 					else
 					{
