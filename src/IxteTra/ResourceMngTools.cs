@@ -123,9 +123,8 @@ public class ResourceMngTools {
     static System.Random sRandom = new System.Random();
     public static string RandomString(int len)
     {
-        System.Random r = sRandom;
         char[] s = new char[len];
-        for(int i = 0; i < len; ++i)s[i] = (char)r.Next(97,97 + 26);
+        for(int i = 0; i < len; ++i)s[i] = (char)sRandom.Next(97,97 + 26);
         return new string(s);
     }
     public static string GetFileName(string Path,bool WithSuffix)

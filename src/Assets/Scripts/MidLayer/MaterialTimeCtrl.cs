@@ -35,7 +35,11 @@ namespace IxteTra
 
 		void OnDestroy()
 		{
-			for (int i = 0; Application.isPlaying && i < mTargetMats.Length; ++i)
+			// 运行时的材质是 rend.material 的拷贝，随组件一起销毁
+			if (!Application.isPlaying)
+				return;
+
+			for (int i = 0; i < mTargetMats.Length; ++i)
 			{
 				Destroy(mTargetMats[i]);
 			}
